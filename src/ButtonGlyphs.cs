@@ -131,7 +131,7 @@ namespace PlainSight
         };
 
         // The keys that stand in for the joypad's buttons on the prompts.
-        private static readonly Dictionary<Buttons, Keys> KeyboardPrompts = new Dictionary<Buttons, Keys>
+        internal static readonly Dictionary<Buttons, Keys> KeyboardPrompts = new Dictionary<Buttons, Keys>
         {
             { Buttons.A, Keys.Space },
             { Buttons.Start, Keys.Space },

@@ -187,7 +187,7 @@ namespace PlainSight
 				SentGoToGameSelect = false;
 				RebuildAvatars();
 			}
-			else if (NetworkManager.State != NetworkManager.ConnectionState.Disconnected)
+			else if (NetworkManager.State != NetworkManager.SessionState.Offline)
 			{
 				// a join is already under way - wait for it
 				CurrentLobbyState = LobbyState.Connecting;
@@ -238,7 +238,7 @@ namespace PlainSight
 				return;
 			}
 
-			if (NetworkManager.State == NetworkManager.ConnectionState.Disconnected)
+			if (NetworkManager.State == NetworkManager.SessionState.Offline)
 			{
 				// kicked (or the lobby went down under us) - SessionEnded handles it
 				return;

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.GamerServices;
 
 
@@ -35,6 +34,7 @@ namespace PlainSight
             graphics.PreferredBackBufferHeight = 720;
             graphics.PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8;
             IsMouseVisible = true;
+            TextInputEXT.Attach(Window);
 
             // Initializing the ScreenManager
             screenManager = new ScreenManager(this);
@@ -69,6 +69,8 @@ namespace PlainSight
 
         protected override void Update(GameTime gameTime)
         {
+            SteamManager.Update();
+            NetworkManager.Update();
             base.Update(gameTime);
             TimerManager.Instance.Update(gameTime);
         }

@@ -200,7 +200,7 @@ namespace PlainSight
 				foreach (Player p in PlayerList)
 				{
 					if (p.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Moving ||
-						p.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Standing)
+						p.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Stopped)
 					{
 						if (input.IsNewButtonPress(Buttons.A, p.PlayerIndex, out ActingPlayer))
 						{

@@ -48,7 +48,7 @@ internal class NinjaParty2GameplayScreen : GamePlayScreen
 
 	protected override void DrawInstructions()
 	{
-		NinjaPartyGameplayScreen.DrawNinjaPartyInstructions(ScreenManager.SpriteBatch, riddle: false);
+		NinjaPartyGameplayScreen.DrawNinjaPartyInstructions(ScreenManager.SpriteBatch, allStatues: false);
 	}
 
 	protected override void InitializeGame()
@@ -143,7 +143,7 @@ internal class NinjaParty2GameplayScreen : GamePlayScreen
 		{
 			foreach (Player player in PlayerList)
 			{
-				if (player.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Moving || player.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Standing)
+				if (player.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Moving || player.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Stopped)
 				{
 					if (input.IsNewButtonPress(Buttons.A, player.PlayerIndex, out ActingPlayer))
 					{

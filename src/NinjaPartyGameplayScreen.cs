@@ -191,7 +191,7 @@ namespace PlainSight
             {
                 foreach (Player p in PlayerList)
                 {
-                    if (p.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Moving || p.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Idling)
+                    if (p.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Moving || p.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Stopped)
                     {
                         if (input.IsNewButtonPress(Buttons.A, p.PlayerIndex, out ActingPlayer))
                         {

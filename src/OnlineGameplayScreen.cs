@@ -195,7 +195,7 @@ namespace PlainSight
 
                 NetworkPlayer np = NetworkManager.FindPlayer(id);
                 player.PlayerName = np != null ? np.Name : SteamFriends.GetFriendPersonaName(id);
-                player.Team = (Team)(np != null ? (int)np.Team : (int)Team.PlayerIsMissing);
+                player.Team = (Team)(np != null ? (int)np.Team : (int)Team.PC);
 
                 PlayerList.Add(player);
                 SlotIds.Add(id);
@@ -437,7 +437,7 @@ namespace PlainSight
                 }
             }
 
-            if (CurrentGamePlayState == GamePlayState.InstructionsScreen)
+            if (CurrentGamePlayState == GamePlayState.Instructions)
             {
                 if (!LocalGoPressed && input.IsMenuSelect(null, out playerIndex))
                 {
@@ -616,7 +616,7 @@ namespace PlainSight
             }
 
             if (IsActive
-                && CurrentGamePlayState == GamePlayState.InstructionsScreen
+                && CurrentGamePlayState == GamePlayState.Instructions
                 && NetworkManager.IsHost
                 && AllPlayersPressedGo()
                 && AllPeersReady()
@@ -625,7 +625,7 @@ namespace PlainSight
                 CurrentGamePlayState = GamePlayState.Intro;
             }
 
-            if (CurrentGamePlayState == GamePlayState.InstructionsScreen && LocalGoPressed)
+            if (CurrentGamePlayState == GamePlayState.Instructions && LocalGoPressed)
             {
                 GoResendMilliseconds += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
                 if (GoResendMilliseconds > 1000f)
@@ -880,7 +880,7 @@ namespace PlainSight
         {
             base.Draw(gameTime);
 
-            if (CurrentGamePlayState == GamePlayState.InstructionsScreen)
+            if (CurrentGamePlayState == GamePlayState.Instructions)
             {
                 if (LocalGoPressed)
                 {

@@ -120,7 +120,7 @@ namespace PlainSight
                 //DisguiseTypes is host ground truth; a mismatched payload
                 //(sent/expected count drift) just shows a crowd member
                 bool isSniper = i < DisguiseTypes.Length && DisguiseTypes[i] == SniperTypeMarker;
-                player.Team = isSniper ? Team.Sniper : Team.Assassin;
+                player.Team = isSniper ? Team.Sniper : Team.PC;
 
                 if (isSniper)
                 {

@@ -6,7 +6,6 @@
  */
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
-using WBO1;
 namespace PlainSight
 {
     /// <summary>

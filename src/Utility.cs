@@ -218,7 +218,7 @@ namespace PlainSight
 		/// <summary>
 		/// https://stackoverflow.com/a/110570
 		/// </summary>
-		public static IList<T> ShuffleList<T>(IList<T> toShuffle)
+		public static List<T> ShuffleList<T>(IList<T> toShuffle)
 		{
 			// Works on a copy and leaves the input unchanged. Each position i swaps with a random
 			// position from i to the end, so every order is equally likely.

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using PlainSight;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PlainSight.Tests
+{
+    // Input that the test sets: held keys, mouse and gamepad states instead of the devices.
+    public class ScriptedInput : InputState
+    {
+        public readonly HashSet<Keys> Held = new HashSet<Keys>();
+        public readonly GamePadState[] Pads = new GamePadState[MaxInputs];
+        public MouseState Mouse;
+
+        protected override KeyboardState ReadKeyboard() { return new KeyboardState(Held.ToArray()); }
+        protected override MouseState ReadMouse() { return Mouse; }
+        protected override GamePadState ReadGamePad(int index) { return Pads[index]; }
+    }
+
+    // Starts the real game as Program.Main does, with a save folder of its own, and steps it
+    // frame by frame.
+    public sealed class GameHarness : IDisposable
+    {
+        public readonly MapGame Game;
+        public readonly ScriptedInput Input = new ScriptedInput();
+        public readonly ScreenManager Screens;
+        public readonly string SaveRoot;
+
+        public GameHarness(string saveRoot = null)
+        {
+            SaveRoot = saveRoot ?? Path.Combine(Path.GetTempPath(), "plainsight-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveRoot);
+            string[] args = { "keyboard" };
+            InputAccess.Evaluate(args);
+            SteamManager.Init();
+            OnlineAccess.Evaluate();
+            NetworkManager.Init(args);
+
+            Game = new MapGame();
+            Screens = Game.Components.OfType<ScreenManager>().Single();
+            typeof(ScreenManager).GetField("input", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Screens, Input);
+            Game.RunOneFrame();
+        }
+
+        public void Step(int frames = 1)
+        {
+            for (int i = 0; i < frames; i++)
+                Game.RunOneFrame();
+        }
+
+        // Steps until the condition holds; fails after maxFrames.
+        public void StepUntil(Func<bool> condition, int maxFrames = 600)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (condition())
+                    return;
+                Game.RunOneFrame();
+            }
+            Assert.True(condition(), "condition not reached in " + maxFrames + " frames");
+        }
+
+        // Holds the key for one frame, then lets go for one.
+        public void Press(Keys key)
+        {
+            Input.Held.Add(key);
+            Step();
+            Input.Held.Remove(key);
+            Step();
+        }
+
+        // Presses a gamepad button on pad index for one frame, then lets go.
+        public void PressButton(int index, Buttons button)
+        {
+            Input.Pads[index] = new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(button), new GamePadDPad());
+            Step();
+            Input.Pads[index] = new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+            Step();
+        }
+
+        public T Screen<T>() where T : GameScreen
+        {
+            return Screens.GetScreens().OfType<T>().LastOrDefault();
+        }
+
+        // The screen that takes input: the top one that is on or coming on.
+        public GameScreen Top
+        {
+            get
+            {
+                return Screens.GetScreens().LastOrDefault(s => !s.IsExiting &&
+                    (s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.TransitionOn));
+            }
+        }
+
+        // Presses a key on the splash and waits for the main menu to take input.
+        public MainMenuScreen ToMainMenu()
+        {
+            StepUntil(() => Screen<SplashScreens>() != null && Screen<SplashScreens>().ScreenState == ScreenState.Active);
+            Press(Keys.Enter);
+            StepUntil(() => Top is MainMenuScreen && Top.ScreenState == ScreenState.Active);
+            return (MainMenuScreen)Top;
+        }
+
+        public void Dispose()
+        {
+            Game.Dispose();
+        }
+    }
+}
