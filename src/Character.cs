@@ -131,7 +131,11 @@ namespace PlainSight
             if (CurrentAnimation != ownAnimation)
             {
                 ownAnimation = CurrentAnimation;
-                currentKey = AnimationKey();
+                string key = AnimationKey();
+                Animation shown;
+                // Kept as that key only while it shows a frame of it; otherwise the key's own animation replaces it.
+                currentKey = CharacterAnimations != null && CharacterAnimations.TryGetValue(key, out shown)
+                    && Array.IndexOf(shown.Frames, CurrentAnimation.CurrentFrameRectangle) >= 0 ? key : null;
             }
 
             if (Brain != null) Brain.Update(gameTime, this);
