@@ -23,7 +23,10 @@ namespace PlainSight
 
         public override void HandleInput(InputState input)
         {
-            _ = ViewableRectangle.ZoomedRectangle;
+            if (ViewableRectangle.ZoomedRectangle.IsEmpty)
+            {
+                ViewableRectangle.ZoomedRectangle = ScreenManager.GraphicsDevice.PresentationParameters.Bounds;
+            }
             InputState inputState = input;
             PlayerIndex? controllingPlayer = ControllingPlayer;
             Vector2 thumbstick = inputState.GetLeftThumbstick(controllingPlayer.Value);
