@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using PlainSight;
@@ -37,6 +39,10 @@ namespace PlainSight.Tests
         {
             SaveRoot = saveRoot ?? Path.Combine(Path.GetTempPath(), "plainsight-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveRoot);
+            // The options, volumes and picture rectangle as a new process starts with them.
+            typeof(GameSettings).GetMethod("ApplyToGlobals", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new GameSettings(), null);
+            Effects.MusicVolume = Effects.SoundVolume = Effects.MaxVolume;
+            ViewableRectangle.ZoomedRectangle = Rectangle.Empty;
             string[] args = { "keyboard" };
             InputAccess.Evaluate(args);
             SteamManager.Init();
@@ -49,10 +55,27 @@ namespace PlainSight.Tests
             Game.RunOneFrame();
         }
 
+        private readonly Stopwatch Clock = Stopwatch.StartNew();
+        private static readonly FieldInfo GameTimer = typeof(Game).GetField("_gameTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+        private static readonly FieldInfo PreviousTicks = typeof(Game).GetField("_previousTicks", BindingFlags.NonPublic | BindingFlags.Instance);
+        private static readonly FieldInfo Accumulated = typeof(Game).GetField("_accumulatedElapsedTime", BindingFlags.NonPublic | BindingFlags.Instance);
+
         public void Step(int frames = 1)
         {
             for (int i = 0; i < frames; i++)
-                Game.RunOneFrame();
+                Frame();
+        }
+
+        private void Frame()
+        {
+            TimeSpan wait = TimeSpan.FromMilliseconds(16) - Clock.Elapsed;
+            if (wait > TimeSpan.Zero)
+                Thread.Sleep(wait);
+            Clock.Restart();
+            // Exactly one update of one target frame time per step, however slow the machine is.
+            PreviousTicks.SetValue(Game, ((Stopwatch)GameTimer.GetValue(Game)).Elapsed.Ticks - Game.TargetElapsedTime.Ticks);
+            Accumulated.SetValue(Game, TimeSpan.Zero);
+            Game.RunOneFrame();
         }
 
         // Steps until the condition holds; fails after maxFrames.
@@ -62,7 +85,7 @@ namespace PlainSight.Tests
             {
                 if (condition())
                     return;
-                Game.RunOneFrame();
+                Frame();
             }
             Assert.True(condition(), "condition not reached in " + maxFrames + " frames");
         }
