@@ -194,8 +194,10 @@ namespace PlainSight
                     return true;
             }
 
+            // Start's key (Space) already plays A: the screens name the key they take for Start
+            // themselves (Space to start a round, Escape to pause), so attacking never pauses.
             Keys key;
-            if (ButtonGlyphs.KeyboardPrompts.TryGetValue(button, out key))
+            if (button != Buttons.Start && ButtonGlyphs.KeyboardPrompts.TryGetValue(button, out key))
                 return newPress
                     ? IsNewKeyPress(key, controllingPlayer, out playerIndex)
                     : IsKeyDown(key, controllingPlayer, out playerIndex);
