@@ -218,7 +218,8 @@ namespace PlainSight
                 LeftThumbstickInput.Y *= -1;
                 player.PlayerCharacter.VelocityFactor = 1f;
                 player.Move(LeftThumbstickInput);
-                player.PlayerCharacter.FacingAngle = (float)Math.Atan2(LeftThumbstickInput.Y, LeftThumbstickInput.X);
+                // In [0, 2π), as the AI's facing and the angles DoAttack compares it with.
+                player.PlayerCharacter.FacingAngle = Utility.GetAngleBetweenPositions(Vector2.Zero, LeftThumbstickInput);
             }
             else if (player.PlayerCharacter.CurrentCharacterState == Character.CharacterState.Moving)
             {
