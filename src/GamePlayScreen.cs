@@ -442,6 +442,7 @@ namespace PlainSight
 							Math.Abs(Utility.GetAngleBetweenPositions(p.PlayerCharacter.Position, c.Position) - p.PlayerCharacter.FacingAngle) > MathHelper.ToRadians(315))
 						{
 							OnHit(p.PlayerCharacter, c);
+							continue; // one hit a swing, as the lobby's strike
 						}
 					}
 					

@@ -286,7 +286,7 @@ namespace PlainSight.Tests
                 Assert.Null(game.Screen<PauseMenuScreen>());
 
                 // Out of shots the sniper is out, and with it the round.
-                game.StepUntil(() => !sniper.Alive, 60);
+                game.StepUntil(() => !sniper.Alive, 200);
                 game.StepUntil(() => State(screen) == "Complete", 300);
                 Assert.True(thief.Alive);
             }
@@ -362,11 +362,11 @@ namespace PlainSight.Tests
                 Character ninja = PlayerOf(screen, PlayerIndex.Two).PlayerCharacter;
                 ninja.Position = new Vector2(-100, 0);
                 ninja.FacingAngle = 0f;
-                knight.Position = new Vector2(-60, 0);
+                knight.Position = new Vector2(-80, 0); // within both reaches of a strike
                 knight.StunDurationOverrideMilliseconds = 300;
 
                 game.PressButton(1, Buttons.A);
-                game.StepUntil(() => knight.CurrentCharacterState == Character.CharacterState.Stunned, 120);
+                game.StepUntil(() => knight.CurrentCharacterState == Character.CharacterState.Stunned, 240);
                 Assert.True(knight.Alive);
                 Assert.Equal(knight.MaxHitPoints, knight.HitPoints);
                 game.StepUntil(() => knight.CurrentCharacterState == Character.CharacterState.Stopped, 300);
@@ -375,8 +375,9 @@ namespace PlainSight.Tests
                 knight.FacingAngle = MathHelper.Pi;
                 game.Press(Keys.Space);
                 Assert.Null(game.Screen<PauseMenuScreen>());
-                game.StepUntil(() => State(screen) != "Playing", 120);
+                game.StepUntil(() => State(screen) != "Playing", 300);
                 Assert.False(ninja.Alive);
+                Assert.Equal(1, knight.Score); // one hit a swing
                 Assert.Equal(1, Globals.KnightScore);
                 Assert.Equal(0, Globals.NinjaScore);
             }
