@@ -502,10 +502,11 @@ namespace PlainSight
 				HandleJoinCodeInput(input);
 			}
 
-			// B, Back and escape leave the lobby
+			// B, Back and escape leave the lobby (escape as typed while the join-code box is on)
 			if (input.IsNewButtonPress(Buttons.B, null, out controllingPlayer) ||
 				input.IsNewButtonPress(Buttons.Back, null, out controllingPlayer) ||
-				input.IsNewKeyPress(Keys.Escape, null, out controllingPlayer))
+				input.IsNewKeyPress(Keys.Escape, null, out controllingPlayer) ||
+				(JoinCodeInputActive && input.IsNewTextEntryKeyPress(Keys.Escape)))
 			{
 				Effects.AttackSound.Play();
 				NetworkManager.LeaveLobby();
