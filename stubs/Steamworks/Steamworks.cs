@@ -34,7 +34,7 @@ namespace Steamworks
 
 	public enum EResult { k_EResultOK = 1, k_EResultInvalidParam = 8 }
 	public enum ELobbyType { k_ELobbyTypeFriendsOnly = 1 }
-	public enum EChatRoomEnterResponse { k_EChatRoomEnterResponseSuccess = 1 }
+	public enum EChatRoomEnterResponse { k_EChatRoomEnterResponseSuccess = 1, k_EChatRoomEnterResponseDoesntExist = 2, k_EChatRoomEnterResponseNotAllowed = 3, k_EChatRoomEnterResponseFull = 4, k_EChatRoomEnterResponseError = 5 }
 	public enum EChatMemberStateChange { k_EChatMemberStateChangeEntered = 1 }
 
 	public static class Constants
