@@ -45,7 +45,9 @@ namespace PlainSight.Tests
             ViewableRectangle.ZoomedRectangle = Rectangle.Empty;
             string[] args = { "keyboard" };
             InputAccess.Evaluate(args);
-            SteamManager.Init();
+            // Program.Main starts Steam once a process; a second Init would turn it off.
+            if (!SteamManager.IsInitialized)
+                SteamManager.Init();
             OnlineAccess.Evaluate();
             NetworkManager.Init(args);
 

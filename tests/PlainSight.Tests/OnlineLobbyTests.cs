@@ -130,18 +130,9 @@ namespace PlainSight.Tests
             public override void Update(GameTime gameTime) { PeerDriver.KeepActive(Game); }
         }
 
-        // Each harness runs SteamManager.Init again, and a second Init turns Steam off
-        // (Program.Main runs it once), so a game that finds it off starts it again.
-        public static void StartSteam()
-        {
-            if (!SteamManager.IsInitialized)
-                SteamManager.Init();
-        }
-
         // Online play as if bought.
         public static void Unlock()
         {
-            StartSteam();
             typeof(OnlineAccess).GetProperty("IsUnlocked").SetValue(null, true);
         }
 
@@ -302,8 +293,6 @@ namespace PlainSight.Tests
             using (GameHarness game = new GameHarness())
             {
                 // As started, the purchase check keeps online play out of the Play menu.
-                OnlineSession.StartSteam();
-                OnlineAccess.Evaluate();
                 Assert.False(NetworkManager.IsAvailable);
                 game.ToMainMenu();
                 game.Press(Keys.Enter);
