@@ -577,7 +577,8 @@ namespace PlainSight
                 c.VelocityFactor = 1.0f;
                 c.Direction = inputVector;
                 c.CurrentCharacterState = Character.CharacterState.Moving;
-                c.FacingAngle = (float)Math.Atan2(inputVector.Y, inputVector.X);
+                // In [0, 2π), as the AI's facing and the angles DoAttack compares it with.
+                c.FacingAngle = Utility.GetAngleBetweenPositions(Vector2.Zero, inputVector);
             }
             else if (c.CurrentCharacterState == Character.CharacterState.Moving)
             {
