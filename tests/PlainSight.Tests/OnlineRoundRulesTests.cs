@@ -178,5 +178,26 @@ namespace PlainSight.Tests
                 Assert.Equal(0, clientNinja.Score);
             }
         }
+
+        [Fact]
+        public void KnightsVsNinjasTwoAgainstTwoCountsTheHostsResultInThePeersStats()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                game.ToMainMenu();
+                List<Player> players = new List<Player>();
+                for (int i = 0; i < 4; i++)
+                    players.Add(new Player((PlayerIndex)i) { Team = i % 2 == 0 ? Team.Knight : Team.Ninja });
+                OnlineKnightsVsNinjasScreen round = new OnlineKnightsVsNinjasScreen(players);
+                int ninjaWins = Globals.NinjaScore;
+                int ninjaStat = SteamManager.KvNFourPlayerNinjaVictories;
+
+                // The host's RoundOver names the ninjas (slot 1): the peer's totals and stats count it.
+                typeof(OnlineGameplayScreen).GetField("RemoteWinnerSlot", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(round, 1);
+                typeof(OnlineKnightsVsNinjasScreen).GetMethod("ApplyRoundOverResults", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(round, null);
+                Assert.Equal(ninjaWins + 1, Globals.NinjaScore);
+                Assert.Equal(ninjaStat + 1, SteamManager.KvNFourPlayerNinjaVictories);
+            }
+        }
     }
 }
