@@ -11,7 +11,7 @@ namespace PlainSight
 {
     // Abstract base for online GamePlayScreen subclasses. Owns the round lifecycle:
     //
-    //   nobody has pressed GO -> pressed GO, InstructionsScreen still on top ->
+    //   nobody has pressed GO -> pressed GO, the Instructions page still showing ->
     //   host sends RoundStart and builds the world -> Intro -> Playing ->
     //   Complete -> again, or back to game selection.
     //
