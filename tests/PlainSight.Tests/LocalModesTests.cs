@@ -13,18 +13,8 @@ namespace PlainSight.Tests
     // player selection as player One, gamepads 1.. as players Two and up, and the rounds run on the
     // real screens. Characters are put in place by hand to keep the rounds short; the players act
     // through the input.
-    public class LocalModesTests : IDisposable
+    public class LocalModesTests
     {
-        static readonly FieldInfo[] Options = typeof(Globals).GetFields(BindingFlags.Public | BindingFlags.Static)
-            .Where(f => f.Name.StartsWith("Option")).ToArray();
-        readonly object[] savedOptions = Options.Select(f => f.GetValue(null)).ToArray();
-
-        public void Dispose()
-        {
-            for (int i = 0; i < Options.Length; i++)
-                Options[i].SetValue(null, savedOptions[i]);
-        }
-
         static GamePadState Pad(Buttons buttons = 0, Vector2 stick = default(Vector2), float rightTrigger = 0f)
         {
             return new GamePadState(new GamePadThumbSticks(stick, Vector2.Zero), new GamePadTriggers(0f, rightTrigger),

@@ -173,9 +173,9 @@ namespace PlainSight.Tests
         [Fact]
         public void PlayersJoinLeaveChangeTeamsAndStartOnlyWhenReady()
         {
-            SetOptions(3);
             using (GameHarness game = new GameHarness())
             {
+                SetOptions(3);
                 ToGameSelect(game);
                 ControllerSelectionScreen selection = ToPlayerSelection(game, KnightsVsNinjasEntry);
                 List<Player> players = Players(selection);
@@ -220,9 +220,9 @@ namespace PlainSight.Tests
         [Fact]
         public void NinjaPartyClassicRoundEndsWithTheLastNinjaStandingAndPlaysAgain()
         {
-            SetOptions(3);
             using (GameHarness game = new GameHarness())
             {
+                SetOptions(3);
                 GamePlayScreen screen = PlayThroughMenus(game, NinjaPartyEntry);
                 List<Player> players = Players(screen);
                 Character keyboard = players[0].PlayerCharacter, pad = players[1].PlayerCharacter;
@@ -246,9 +246,9 @@ namespace PlainSight.Tests
         [Fact]
         public void NinjaPartyRoundEndsWithTheLastNinjaStandingAndGoesToTheMainMenu()
         {
-            SetOptions(3);
             using (GameHarness game = new GameHarness())
             {
+                SetOptions(3);
                 GamePlayScreen screen = PlayThroughMenus(game, NinjaParty2Entry);
                 List<Player> players = Players(screen);
                 Character keyboard = players[0].PlayerCharacter, pad = players[1].PlayerCharacter;
@@ -271,9 +271,9 @@ namespace PlainSight.Tests
         [Fact]
         public void NinjaBattleRoyaleRoundEndsWithTheLastNinjaStanding()
         {
-            SetOptions(3);
             using (GameHarness game = new GameHarness())
             {
+                SetOptions(3);
                 GamePlayScreen screen = PlayThroughMenus(game, NinjaBattlegroundEntry);
                 List<Player> players = Players(screen);
                 Character keyboard = players[0].PlayerCharacter, pad = players[1].PlayerCharacter;
@@ -294,10 +294,9 @@ namespace PlainSight.Tests
         [Fact]
         public void PauseMenuResumesRestartsSavesTheVolumesAndQuits()
         {
-            SetOptions(0);
-            Effects.MusicVolume = Effects.SoundVolume = Effects.MaxVolume;
             using (GameHarness game = new GameHarness())
             {
+                SetOptions(0);
                 NinjaPartyGameplayScreen screen = LoadRound(game, players => new NinjaPartyGameplayScreen(players));
 
                 // Escape pauses; the round stands still under the menu.
@@ -360,9 +359,9 @@ namespace PlainSight.Tests
         [Fact]
         public void AStrikeStunsNpcsInItsArcAndReachAndKillsAPlayer()
         {
-            SetOptions(0);
             using (GameHarness game = new GameHarness())
             {
+                SetOptions(0);
                 NinjaPartyGameplayScreen screen = LoadRound(game, players => new NinjaPartyGameplayScreen(players));
                 List<Player> players = Players(screen);
                 Character keyboard = players[0].PlayerCharacter, pad = players[1].PlayerCharacter;
@@ -401,9 +400,9 @@ namespace PlainSight.Tests
         [Fact]
         public void NinjaPartyClassicIsWonByTouchingAllFiveStatuesAndLostByAllAtTimeOut()
         {
-            SetOptions(0);
             using (GameHarness game = new GameHarness())
             {
+                SetOptions(0);
                 NinjaPartyGameplayScreen screen = LoadRound(game, players => new NinjaPartyGameplayScreen(players));
                 List<Player> players = Players(screen);
                 List<Statue> statues = Field<List<Statue>>(screen, "StatueList");
@@ -445,9 +444,9 @@ namespace PlainSight.Tests
         [Fact]
         public void NinjaPartyScoresAStatueUnlessItWasTheLastTouchedAndTheLeaderWinsAtTimeOut()
         {
-            SetOptions(0);
             using (GameHarness game = new GameHarness())
             {
+                SetOptions(0);
                 NinjaParty2GameplayScreen screen = LoadRound(game, players => new NinjaParty2GameplayScreen(players));
                 List<Player> players = Players(screen);
                 List<Statue> statues = Field<List<Statue>>(screen, "StatueList");
@@ -475,9 +474,9 @@ namespace PlainSight.Tests
         [Fact]
         public void NinjaBattleRoyaleCircleKillsThoseOutsideIt()
         {
-            SetOptions(0);
             using (GameHarness game = new GameHarness())
             {
+                SetOptions(0);
                 NinjaBattlegroundGameplayScreen screen = LoadRound(game, players => new NinjaBattlegroundGameplayScreen(players));
                 List<Player> players = Players(screen);
                 Character keyboard = players[0].PlayerCharacter, pad = players[1].PlayerCharacter;

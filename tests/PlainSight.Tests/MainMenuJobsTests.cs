@@ -10,7 +10,7 @@ using Xunit;
 namespace PlainSight.Tests
 {
     // The main menu's Options, Adjust Screen, Credits and Exit, driven with the keyboard.
-    public class MainMenuJobsTests : IDisposable
+    public class MainMenuJobsTests
     {
         // One update of the screens, 16 ms long, with exactly these keys held; held keys act once
         // an update, so this counts them where a frame of the harness may hold several updates.
@@ -43,15 +43,6 @@ namespace PlainSight.Tests
             for (int i = 0; i < 24 && !options.SelectedEntry.Text.StartsWith(label); i++)
                 game.Press(Keys.Down);
             Assert.StartsWith(label, options.SelectedEntry.Text);
-        }
-
-        // The options are static: put the recommended ones back for the tests that follow.
-        public void Dispose()
-        {
-            typeof(OptionsMenuScreen).GetMethod("ResetDefaultsMenuEntry_Selected", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(new OptionsMenuScreen(null), new object[] { null, null });
-            Effects.MusicVolume = Effects.SoundVolume = Effects.MaxVolume;
-            ViewableRectangle.ZoomedRectangle = Rectangle.Empty;
         }
 
         [Fact]

@@ -239,7 +239,7 @@ namespace PlainSight.Tests
 
         // Walks the local ninja with the keys, one axis after the other, until it is within two
         // units of the point.
-        static void WalkTo(GameHarness game, Character ninja, Vector2 point)
+        internal static void WalkTo(GameHarness game, Character ninja, Vector2 point)
         {
             for (int axis = 0; axis < 2; axis++)
             {

@@ -11,18 +11,8 @@ namespace PlainSight.Tests
     // The online modes between two games: this one hosts, a PlainSight.Peer process joins (see
     // OnlineSession). The host's options keep the rounds short (they reach the peer with the round);
     // the players act through the real screens, and each round must end the same in both games.
-    public class OnlineModesTests : IDisposable
+    public class OnlineModesTests
     {
-        static readonly FieldInfo[] Options = typeof(Globals).GetFields(BindingFlags.Public | BindingFlags.Static)
-            .Where(f => f.Name.StartsWith("Option")).ToArray();
-        readonly object[] savedOptions = Options.Select(f => f.GetValue(null)).ToArray();
-
-        public void Dispose()
-        {
-            for (int i = 0; i < Options.Length; i++)
-                Options[i].SetValue(null, savedOptions[i]);
-        }
-
         // Two games share this machine: this one draws one frame in four, which its rounds do not need.
         class SkipDraws : GameComponent
         {
@@ -132,24 +122,6 @@ namespace PlainSight.Tests
             Assert.Equal(Globals.KnightScore + ":" + Globals.NinjaScore, online.Peer["kvn"]);
         }
 
-        // Walks the host's character with the keys, one axis after the other, to within two units.
-        static void WalkTo(GameHarness game, Character c, Vector2 point)
-        {
-            for (int axis = 0; axis < 2; axis++)
-            {
-                Func<float> at = () => axis == 0 ? c.Position.X : c.Position.Y;
-                float to = axis == 0 ? point.X : point.Y;
-                if (Math.Abs(at() - to) <= 2)
-                    continue;
-                bool forward = to > at();
-                Keys key = axis == 0 ? (forward ? Keys.D : Keys.A) : (forward ? Keys.S : Keys.W);
-                game.Input.Held.Add(key);
-                game.StepUntil(() => forward ? at() >= to - 2 : at() <= to + 2, 1200);
-                game.Input.Held.Remove(key);
-                game.Step();
-            }
-        }
-
         // The peer's character, as this game sees it, stands where the peer has it.
         static void PeerSettles(OnlineSession online, Character theirs)
         {
@@ -171,7 +143,7 @@ namespace PlainSight.Tests
             PeerSettles(online, theirs);
             Vector2 victim = theirs.Position;
             bool fromAbove = mine.Position.Y < victim.Y;
-            WalkTo(game, mine, new Vector2(victim.X, victim.Y + (fromAbove ? -40 : 40)));
+            OnlineLobbyTests.WalkTo(game, mine, new Vector2(victim.X, victim.Y + (fromAbove ? -40 : 40)));
             game.Input.Held.Add(fromAbove ? Keys.S : Keys.W);
             game.Step(2);
             game.Input.Held.Clear();
@@ -282,7 +254,7 @@ namespace PlainSight.Tests
                 // The host stands to the right of the peer's ninja; the peer turns right and strikes.
                 Character mine = Mine(round), theirs = Theirs(round);
                 PeerSettles(online, theirs);
-                WalkTo(game, mine, theirs.Position + new Vector2(40, 0));
+                OnlineLobbyTests.WalkTo(game, mine, theirs.Position + new Vector2(40, 0));
                 float x = theirs.Position.X;
                 online.Peer.Send("hold D");
                 game.StepUntil(() => theirs.Position.X > x + 2);
@@ -310,7 +282,7 @@ namespace PlainSight.Tests
                 online.WaitForPeer("kinds=Sniper,");
 
                 PeerSettles(online, Theirs(round));
-                WalkTo(game, Mine(round), Theirs(round).Position);
+                OnlineLobbyTests.WalkTo(game, Mine(round), Theirs(round).Position);
                 game.Press(Keys.Space);
                 game.StepUntil(() => !Theirs(round).Alive, 600);
                 SameResult(online, round);
