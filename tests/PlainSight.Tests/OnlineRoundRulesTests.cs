@@ -17,15 +17,10 @@ namespace PlainSight.Tests
         static readonly CSteamID HostId = new CSteamID(76561197960265729UL);
         static readonly CSteamID ClientId = new CSteamID(76561197960265730UL);
 
-        static readonly FieldInfo[] Options = typeof(Globals).GetFields(BindingFlags.Public | BindingFlags.Static)
-            .Where(f => f.Name.StartsWith("Option")).ToArray();
-        readonly object[] savedOptions = Options.Select(f => f.GetValue(null)).ToArray();
-
+        // As NetworkManager.Init leaves them for the online tests that follow.
         public void Dispose()
         {
-            for (int i = 0; i < Options.Length; i++)
-                Options[i].SetValue(null, savedOptions[i]);
-            SetSession(false, CSteamID.Nil, CSteamID.Nil);
+            SetSession(false, SteamUser.GetSteamID(), CSteamID.Nil);
         }
 
         static void SetSession(bool isHost, CSteamID local, CSteamID host)
