@@ -110,6 +110,23 @@ namespace PlainSight.Tests
             Step();
         }
 
+        // A field of the object or of one of its bases, private or protected.
+        public static FieldInfo FieldOf(object o, string name)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                if (f != null)
+                    return f;
+            }
+            throw new MissingFieldException(name);
+        }
+
+        public static T Field<T>(object o, string name)
+        {
+            return (T)FieldOf(o, name).GetValue(o);
+        }
+
         public T Screen<T>() where T : GameScreen
         {
             return Screens.GetScreens().OfType<T>().LastOrDefault();

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Steamworks;
 using Xunit;
+using static PlainSight.Tests.GameHarness;
 
 namespace PlainSight.Tests
 {
@@ -21,22 +22,11 @@ namespace PlainSight.Tests
                 new GamePadButtons(buttons), new GamePadDPad());
         }
 
-        static T Get<T>(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (f != null)
-                    return (T)f.GetValue(o);
-            }
-            throw new MissingFieldException(name);
-        }
-
-        static string State(GamePlayScreen screen) { return Get<object>(screen, "CurrentGamePlayState").ToString(); }
-        static List<Character> World(GamePlayScreen screen) { return Get<List<Character>>(screen, "EnemiesAndPlayers"); }
+        static string State(GamePlayScreen screen) { return Field<object>(screen, "CurrentGamePlayState").ToString(); }
+        static List<Character> World(GamePlayScreen screen) { return Field<List<Character>>(screen, "EnemiesAndPlayers"); }
         static Player PlayerOf(GamePlayScreen screen, PlayerIndex index)
         {
-            return Get<List<Player>>(screen, "PlayerList").Single(p => p.PlayerIndex == index);
+            return Field<List<Player>>(screen, "PlayerList").Single(p => p.PlayerIndex == index);
         }
 
         // Opens player selection for the mode as game select does; the keyboard joins, then pads 1..pads.
@@ -93,7 +83,7 @@ namespace PlainSight.Tests
                 // Swap teams (X, Y on the keyboard) goes back to player selection for this mode.
                 game.Press(Keys.Y);
                 game.StepUntil(() => game.Top is ControllerSelectionScreen && game.Top.ScreenState == ScreenState.Active, 600);
-                Assert.Equal(GameMode.CatchAThief, Get<GameMode>(game.Top, "mode"));
+                Assert.Equal(GameMode.CatchAThief, Field<GameMode>(game.Top, "mode"));
             }
         }
 
@@ -181,7 +171,7 @@ namespace PlainSight.Tests
                 game.StepUntil(() => State(screen) != "Playing", 200);
                 game.Input.Held.Remove(Keys.Space);
                 Assert.Null(game.Screen<PauseMenuScreen>());
-                Assert.Equal(PlayerIndex.One, Get<PlayerIndex?>(screen, "RaceWinner"));
+                Assert.Equal(PlayerIndex.One, Field<PlayerIndex?>(screen, "RaceWinner"));
                 Assert.Equal(1, runner.DeathRaceWins);
                 Assert.Equal(0, shooter.DeathRaceWins);
 
@@ -207,7 +197,7 @@ namespace PlainSight.Tests
                 Player knight = PlayerOf(screen, PlayerIndex.One), ninja = PlayerOf(screen, PlayerIndex.Two);
                 Assert.IsType<BlueKnight>(knight.PlayerCharacter);
                 Assert.IsType<Ninja>(ninja.PlayerCharacter);
-                Character[] royals = { Get<King>(screen, "king"), Get<Queen>(screen, "queen"), Get<Princess>(screen, "princess") };
+                Character[] royals = { Field<King>(screen, "king"), Field<Queen>(screen, "queen"), Field<Princess>(screen, "princess") };
                 Assert.Equal(new float[] { 11, 12, 13 }, royals.Select(r => r.CharacterSpeed));
 
                 // Each royal in turn stands still in front of the ninja, whose A strikes it down.
@@ -337,7 +327,7 @@ namespace PlainSight.Tests
                 game.StepUntil(() => State(screen) != "Playing", 120);
                 Assert.Equal(1.2f, npc.VelocityFactor);
                 Assert.True(npc.Position.X >= 540f);
-                Assert.Null(Get<PlayerIndex?>(screen, "RaceWinner"));
+                Assert.Null(Field<PlayerIndex?>(screen, "RaceWinner"));
                 Assert.Equal(0, PlayerOf(screen, PlayerIndex.One).DeathRaceWins + PlayerOf(screen, PlayerIndex.Two).DeathRaceWins);
             }
         }
@@ -384,7 +374,7 @@ namespace PlainSight.Tests
                 int before = SteamManager.KvNFourPlayerKnightVictories;
                 KnightsVsNinjasGameplayScreen screen = Play<KnightsVsNinjasGameplayScreen>(game, GameMode.KnightsVsNinjas, 3);
                 Assert.Equal(new[] { Team.Knight, Team.Ninja, Team.Knight, Team.Ninja },
-                    Get<List<Player>>(screen, "PlayerList").Select(p => p.Team));
+                    Field<List<Player>>(screen, "PlayerList").Select(p => p.Team));
 
                 // Time is up: the knights win, but no stats have come yet.
                 game.StepUntil(() => State(screen) == "Complete", 400);

@@ -5,6 +5,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static PlainSight.Tests.GameHarness;
 
 namespace PlainSight.Tests
 {
@@ -20,21 +21,7 @@ namespace PlainSight.Tests
             return new GamePadState(new GamePadThumbSticks(stick, Vector2.Zero), new GamePadTriggers(), new GamePadButtons(buttons), new GamePadDPad());
         }
 
-        // A field of the screen or of one of its bases, private or protected.
-        static FieldInfo Find(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-                if (f != null)
-                    return f;
-            }
-            throw new MissingFieldException(name);
-        }
-
-        static T Field<T>(object o, string name) { return (T)Find(o, name).GetValue(o); }
-
-        static void SetField(object o, string name, object value) { Find(o, name).SetValue(o, value); }
+        static void SetField(object o, string name, object value) { FieldOf(o, name).SetValue(o, value); }
 
         static string State(GamePlayScreen screen) { return Field<object>(screen, "CurrentGamePlayState").ToString(); }
 

@@ -12,6 +12,7 @@ using PlainSight.Peer;
 using SDL3;
 using Steamworks;
 using Xunit;
+using static PlainSight.Tests.GameHarness;
 
 namespace PlainSight.Tests
 {
@@ -170,11 +171,6 @@ namespace PlainSight.Tests
 
     public class OnlineLobbyTests
     {
-        static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
         static void ToPlayMenu(GameHarness game)
         {
             if (game.Screen<SplashScreens>() != null)

@@ -5,6 +5,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static PlainSight.Tests.GameHarness;
 
 namespace PlainSight.Tests
 {
@@ -28,19 +29,8 @@ namespace PlainSight.Tests
             return online;
         }
 
-        static T Get<T>(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (f != null)
-                    return (T)f.GetValue(o);
-            }
-            throw new MissingFieldException(name);
-        }
-
-        static string State(GamePlayScreen round) { return Get<object>(round, "CurrentGamePlayState").ToString(); }
-        static List<Player> Players(GamePlayScreen round) { return Get<List<Player>>(round, "PlayerList"); }
+        static string State(GamePlayScreen round) { return Field<object>(round, "CurrentGamePlayState").ToString(); }
+        static List<Player> Players(GamePlayScreen round) { return Field<List<Player>>(round, "PlayerList"); }
         static Character Mine(GamePlayScreen round) { return Players(round)[0].PlayerCharacter; }
         static Character Theirs(GamePlayScreen round) { return Players(round)[1].PlayerCharacter; }
 
