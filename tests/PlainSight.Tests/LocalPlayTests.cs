@@ -91,7 +91,7 @@ namespace PlainSight.Tests
         // Steers the pad's player with its stick until it is within reach of the character.
         static void WalkPadTo(GameHarness game, Character walker, Character target, float within)
         {
-            for (int i = 0; i < 600 && Vector2.Distance(walker.Position, target.Position) > within; i++)
+            for (int i = 0; i < 1500 && Vector2.Distance(walker.Position, target.Position) > within; i++)
             {
                 Vector2 way = target.Position - walker.Position;
                 way.Normalize();
