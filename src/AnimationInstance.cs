@@ -61,7 +61,7 @@ namespace PlainSight
                 Animation.AnimationDirection = value;
                 if (Animation.AnimationDirection == Animation.AnimationDirectionEnum.Backward)
                 {
-                    CurrentFrameIndex = Animation.FrameCount;
+                    CurrentFrameIndex = Animation.FrameCount - 1;
                 }
                 else
                 {
@@ -78,6 +78,7 @@ namespace PlainSight
             this.Animation = animation;
             SecondsPerFrame = 1000.0f / FPS;
             FrameTimer = 0;
+            CurrentFrameIndex = startingFrame;
             CurrentFrameRectangle = animation.Frames[startingFrame];
         }
 
@@ -90,6 +91,7 @@ namespace PlainSight
             this.Animation = animation;
             SecondsPerFrame = float.MaxValue;
             FrameTimer = 0;
+            CurrentFrameIndex = startingFrame;
             CurrentFrameRectangle = animation.Frames[startingFrame];
         }
 
@@ -205,7 +207,7 @@ namespace PlainSight
                 {
                     MoveToNextFrame();
                 }
-                if (Animation.AnimationDirection == Animation.AnimationDirectionEnum.Backward)
+                else if (Animation.AnimationDirection == Animation.AnimationDirectionEnum.Backward)
                 {
                     MoveToPreviousFrame();
                 }

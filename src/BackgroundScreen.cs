@@ -22,7 +22,8 @@ internal class BackgroundScreen : GameScreen
 
 	public override void LoadContent()
 	{
-		content = Globals.ContentManager;
+		// Its own manager, so that unloading it leaves the shared content to the other screens.
+		content = new ContentManager(ScreenManager.Game.Services, Globals.ContentManager.RootDirectory);
 		backgroundTexture = content.Load<Texture2D>(BackgroundAssetName);
 	}
 

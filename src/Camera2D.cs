@@ -249,7 +249,8 @@ namespace PlainSight
             TargetZoom = 1.0f;
 
             _zoom = 1.0f;
-            _position = new Vector2(0.0f, 0.0f);
+            // The stored position carries Offset, so Position reads zero.
+            _position = ScreenCenter;
             _rotation = 0.0f;
 
             Offset = ScreenCenter;
@@ -259,8 +260,7 @@ namespace PlainSight
 
         /// <summary>
         /// Narrows the limits to zoom 0.5..2 and a position within half a screen each way, and
-        /// sends the targets home. It leaves current values, start points and durations untouched
-        /// for Update to ease from.
+        /// eases position, rotation and zoom home over one second from where they are now.
         /// </summary>
         public void SmoothResetCamera()
         {
@@ -271,9 +271,9 @@ namespace PlainSight
             MaxPosition = new Vector2(ScreenWidth/2, ScreenHeight/2);
             MinPosition = new Vector2(-ScreenWidth/2, -ScreenHeight/2);
 
-            TargetPosition = Vector2.Zero;
-            TargetRotation = 0;
-            TargetZoom = 1.0f;
+            SetTargetPosition(Vector2.Zero, 1f);
+            SetTargetRotation(0, 1f);
+            SetTargetZoom(1.0f, 1f);
 
             Offset = ScreenCenter;
         }

@@ -144,6 +144,7 @@ namespace PlainSight
                 ninja.Update(gameTime);
                 sniper.Update(gameTime);
                 everyone.Update(gameTime);
+                knight.Update(gameTime);
             }
         }
 

@@ -195,7 +195,7 @@ namespace PlainSight
                 newLight.Texture = lightTexture;
                 newLight.Position = Vector2.Zero;
                 newLight.Color = Color.White;
-                newLight.Intensity = PanelTextScale;
+                newLight.Intensity = 0.7f;
                 newLight.Angle = 0f;
                 newLight.Fov = 2 * (float)Math.PI;
                 if (i == 0)

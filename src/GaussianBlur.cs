@@ -53,14 +53,14 @@ namespace PlainSight
             }
 
             // Two pass Gaussian blur.
-            SetBlurEffectParameters(1.0f / targetTexture.Width, 0);
+            SetBlurEffectParameters(1.0f / width, 0);
 
             // Run the horizontal pass.
             DrawWithEffect(sourceTexture, rt, gaussianBlurEffect);
 
             // Same kernel, now stepping along y only, so the second pass blurs the horizontally
             // blurred image vertically.
-            SetBlurEffectParameters(0, 1.0f / targetTexture.Height);
+            SetBlurEffectParameters(0, 1.0f / rt.Height);
 
             // Run the vertical pass into the target.
             DrawWithEffect(rt, targetTexture, gaussianBlurEffect);

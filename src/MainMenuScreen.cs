@@ -221,6 +221,10 @@ namespace PlainSight
                 ScreenManager.AddScreen(new LobbyScreen(), null);
             }
 
+            // The loading picture flies away once, while the menu first comes on.
+            if (ScreenState == ScreenState.Active)
+                Globals.DoLoadingScreenFlyAway = false;
+
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
         }
 
@@ -261,7 +265,7 @@ namespace PlainSight
         {
             float transitionOffset = (float)Math.Pow(TransitionPosition, 2);
 
-            if (ScreenState == ScreenState.Active && Globals.DoLoadingScreenFlyAway == true)
+            if (ScreenState == ScreenState.TransitionOn && Globals.DoLoadingScreenFlyAway == true)
             {
                 ScreenManager.SpriteBatch.Begin();
 

@@ -140,7 +140,7 @@ namespace PlainSight
 				light.Texture = lightMask;
 				light.Position = Vector2.Zero;
 				light.Color = Color.White;
-				light.Intensity = PanelTextScale;
+				light.Intensity = 0.7f;
 				light.Angle = 0;
 				light.Fov = MathHelper.TwoPi;
 

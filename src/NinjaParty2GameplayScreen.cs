@@ -75,7 +75,7 @@ internal class NinjaParty2GameplayScreen : GamePlayScreen
 			light2D.Texture = texture;
 			light2D.Position = Vector2.Zero;
 			light2D.Color = Color.White;
-			light2D.Intensity = PanelTextScale;
+			light2D.Intensity = 0.7f;
 			light2D.Angle = 0f;
 			light2D.Fov = (float)Math.PI * 2f;
 			if (j == 0)
@@ -256,6 +256,7 @@ internal class NinjaParty2GameplayScreen : GamePlayScreen
 		}
 		if (PlayerList.Count((Player p) => p.PlayerCharacter.Alive) <= 1)
 		{
+			CurrentLeader = null;
 			foreach (Player player in PlayerList)
 			{
 				if (player.PlayerCharacter.Alive)

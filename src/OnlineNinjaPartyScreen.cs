@@ -203,6 +203,7 @@ namespace PlainSight
             }
             if (PlayerList.Count(p => p.PlayerCharacter.Alive) <= 1)
             {
+                CurrentLeader = null;
                 foreach (Player p in PlayerList)
                 {
                     if (!p.PlayerCharacter.Alive) continue;

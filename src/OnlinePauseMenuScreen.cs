@@ -164,8 +164,7 @@ namespace PlainSight
 
 				// Centre each entry horizontally on the back buffer.
 				position.X = ScreenManager.GraphicsDevice.Viewport.Width / 2 - entry.GetWidth(this) / 2;
-				position += offset * TransitionPosition;
-				entry.Position = position;
+				entry.Position = position + offset * TransitionPosition;
 				position.Y += entry.GetHeight(this);
 			}
 		}

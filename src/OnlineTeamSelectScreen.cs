@@ -251,7 +251,8 @@ namespace PlainSight
                 return;
             }
 
-            CountdownRemaining -= (float)gameTime.ElapsedGameTime.TotalMilliseconds;
+            // Held at zero, so a client waiting for the host's start does not count down again.
+            CountdownRemaining = Math.Max(0f, CountdownRemaining - (float)gameTime.ElapsedGameTime.TotalMilliseconds);
 
             if (NetworkManager.IsHost && CountdownRemaining <= 0)
             {

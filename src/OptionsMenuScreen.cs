@@ -507,7 +507,7 @@ namespace PlainSight
 
             Vector2 position = new Vector2(640, 175);
             
-            Vector2 origin = Font.MeasureString("Options") / 2;
+            Vector2 origin = ScreenManager.MenuFont.MeasureString("Options") / 2;
 
             Color color = new Color(55, 55, 55);
 

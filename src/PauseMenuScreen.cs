@@ -184,7 +184,7 @@ namespace PlainSight
             EndingPositions[4] = (StartingPositions[4] + new Vector2(1280 - StartingPositions[4].X, 0f));
             EndingPositions[5] = (StartingPositions[5] + new Vector2(1280 - StartingPositions[5].X, 0f));
             EndingPositions[6] = (StartingPositions[6] + new Vector2(1280 - StartingPositions[6].X, 0f));
-            EndingPositions[7] = (StartingPositions[7] + new Vector2(0f, 720 - StartingPositions[6].Y));
+            EndingPositions[7] = (StartingPositions[7] + new Vector2(0f, 720 - StartingPositions[7].Y));
             EndingPositions[8] = (StartingPositions[8] + new Vector2(0f, 720 - StartingPositions[8].Y));
             EndingPositions[9] = (StartingPositions[9] + new Vector2(1280 - StartingPositions[9].X, 0f));
 
@@ -283,12 +283,8 @@ namespace PlainSight
                 // each entry is to be centered horizontally
                 position.X = ScreenManager.GraphicsDevice.Viewport.Width / 2 - menuEntry.GetWidth(this) / 2;
 
-                // Y carries over between entries, so each later entry gains one more offset and
-                // the entries fan out while sliding; at TransitionPosition 0 nothing is added.
-                position += offset * TransitionPosition;
-
-                // set the entry's position
-                menuEntry.Position = position;
+                // set the entry's position, slid by the same offset as the panel and title
+                menuEntry.Position = position + offset * TransitionPosition;
 
                 // move down for the next entry the size of this entry
                 position.Y += menuEntry.GetHeight(this);

@@ -149,10 +149,10 @@ namespace PlainSight
 
 		public static float GetFacingAngle(double x1, double y1, double x2, double y2)
 		{
-			// Atan of the slope lies in (-π/2, π/2), and a negative result is moved up by one full
-			// turn so the angle is never negative. Example: (2,0) to (0,1) gives Atan(-1/2) ≈
-			// -0.464, returned as ≈ 5.82.
-			double angle = Math.Atan((y1 - y2) / (x1 - x2));
+			// Atan2 of the step from the first point to the second keeps its quadrant, and a negative
+			// result is moved up by one full turn so the angle is never negative. Example: (2,0) to
+			// (0,1) gives Atan2(1, -2) ≈ 2.68; equal points give 0.
+			double angle = Math.Atan2(y2 - y1, x2 - x1);
 			if (angle < 0)
 				angle = 6.2831855f + angle;
 			return (float)angle;

@@ -92,5 +92,37 @@ namespace PlainSight.Tests
                 Assert.False(ninja.Alive);
             }
         }
+
+        [Fact]
+        public void AnimationStepsOnFromItsStartingFrameAndBackFromItsLast()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                Animation walk = new Ninja().CharacterAnimations["walk_right"];
+                AnimationInstance instance = new AnimationInstance(walk, 3, 10f);
+                Run(instance);
+                Assert.Equal(4, instance.CurrentFrameIndex);
+                Assert.Equal(walk.Frames[4], instance.CurrentFrameRectangle);
+
+                // The direction is kept on the animation every ninja shares, so it is put back.
+                try
+                {
+                    instance.AnimationDirection = Animation.AnimationDirectionEnum.Backward;
+                    Assert.Equal(walk.BoundingBoxes[walk.FrameCount - 1], instance.BoundingBox);
+                    Run(instance);
+                    Assert.Equal(walk.FrameCount - 2, instance.CurrentFrameIndex);
+                }
+                finally
+                {
+                    instance.AnimationDirection = Animation.AnimationDirectionEnum.Forward;
+                }
+            }
+        }
+
+        // One update long enough for a frame change at 10 frames a second.
+        static void Run(AnimationInstance instance)
+        {
+            instance.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(150)));
+        }
     }
 }
