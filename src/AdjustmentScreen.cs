@@ -29,12 +29,12 @@ namespace PlainSight
             }
             InputState inputState = input;
             PlayerIndex? controllingPlayer = ControllingPlayer;
-            Vector2 thumbstick = inputState.GetLeftThumbstick(controllingPlayer.Value);
+            Vector2 leftStick = inputState.GetLeftThumbstick(controllingPlayer.Value);
             InputState inputState2 = input;
             controllingPlayer = ControllingPlayer;
-            Vector2 thumbstick2 = inputState2.GetRightThumbstick(controllingPlayer.Value);
-            thumbstick.Y *= -1f;
-            thumbstick2.Y *= 1f;
+            Vector2 rightStick = inputState2.GetRightThumbstick(controllingPlayer.Value);
+            leftStick.Y *= -1f;
+            rightStick.Y *= 1f;
             if (input.IsNewButtonPress(Buttons.A, ControllingPlayer, out var _) || input.IsNewKeyPress(Keys.Enter, null, out _))
             {
                 ViewableRectangle.SaveViewableRectangle(ScreenManager.StorageDevice);
@@ -53,27 +53,27 @@ namespace PlainSight
                     ViewableRectangle.ZoomedRectangle = new(0, 0, 1280, 720);
                 }
             }
-            if (thumbstick2.X > 0.5f)
+            if (rightStick.X > 0.5f)
             {
                 ViewableRectangle.ZoomedRectangle.Inflate(1, 0);
                 ViewableRectangle.ZoomedRectangle.Offset(1, 0);
             }
-            if (thumbstick2.X < -0.5f)
+            if (rightStick.X < -0.5f)
             {
                 ViewableRectangle.ZoomedRectangle.Inflate(-1, 0);
                 ViewableRectangle.ZoomedRectangle.Offset(-1, 0);
             }
-            if (thumbstick2.Y > 0.5f)
+            if (rightStick.Y > 0.5f)
             {
                 ViewableRectangle.ZoomedRectangle.Inflate(0, -1);
                 ViewableRectangle.ZoomedRectangle.Offset(0, -1);
             }
-            if (thumbstick2.Y < -0.5f)
+            if (rightStick.Y < -0.5f)
             {
                 ViewableRectangle.ZoomedRectangle.Inflate(0, 1);
                 ViewableRectangle.ZoomedRectangle.Offset(0, 1);
             }
-            if (input.IsNewButtonPress(Buttons.DPadLeft, ControllingPlayer, out var _) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.Left) || thumbstick.X < -0.5f)
+            if (input.IsNewButtonPress(Buttons.DPadLeft, ControllingPlayer, out var _) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.Left) || leftStick.X < -0.5f)
             {
                 ViewableRectangle.ZoomedRectangle.Offset(-1, 0);
                 if (input.CurrentKeyboardStates[0].IsKeyDown(Keys.LeftShift) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.RightShift))
@@ -81,7 +81,7 @@ namespace PlainSight
                     ViewableRectangle.ZoomedRectangle.Inflate(-1, 0);
                 }
             }
-            if (input.IsNewButtonPress(Buttons.DPadRight, ControllingPlayer, out var _) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.Right) || thumbstick.X > 0.5f)
+            if (input.IsNewButtonPress(Buttons.DPadRight, ControllingPlayer, out var _) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.Right) || leftStick.X > 0.5f)
             {
                 ViewableRectangle.ZoomedRectangle.Offset(1, 0);
                 if (input.CurrentKeyboardStates[0].IsKeyDown(Keys.LeftShift) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.RightShift))
@@ -89,7 +89,7 @@ namespace PlainSight
                     ViewableRectangle.ZoomedRectangle.Inflate(1, 0);
                 }
             }
-            if (input.IsNewButtonPress(Buttons.DPadDown, ControllingPlayer, out var _) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.Down) || thumbstick.Y > 0.5f)
+            if (input.IsNewButtonPress(Buttons.DPadDown, ControllingPlayer, out var _) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.Down) || leftStick.Y > 0.5f)
             {
                 ViewableRectangle.ZoomedRectangle.Offset(0, 1);
                 if (input.CurrentKeyboardStates[0].IsKeyDown(Keys.LeftShift) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.RightShift))
@@ -97,7 +97,7 @@ namespace PlainSight
                     ViewableRectangle.ZoomedRectangle.Inflate(0, 1);
                 }
             }
-            if (input.IsNewButtonPress(Buttons.DPadUp, ControllingPlayer, out var _) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.Up) || thumbstick.Y < -0.5f)
+            if (input.IsNewButtonPress(Buttons.DPadUp, ControllingPlayer, out var _) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.Up) || leftStick.Y < -0.5f)
             {
                 ViewableRectangle.ZoomedRectangle.Offset(0, -1);
                 if (input.CurrentKeyboardStates[0].IsKeyDown(Keys.LeftShift) || input.CurrentKeyboardStates[0].IsKeyDown(Keys.RightShift))

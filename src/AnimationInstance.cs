@@ -1,6 +1,6 @@
 /*
  * Steps a sprite-sheet animation through its frames on a millisecond timer and draws the current
- * frame's source rectangle. Update adds scaled elapsed time and, once it passes SecondsPerFrame,
+ * frame's source rectangle. Update adds scaled elapsed time and, once it passes MillisecondsPerFrame,
  * advances one frame forward or backward according to the direction stored on the Animation
  * object. MoveToNextFrame and MoveToPreviousFrame apply the looping, ping-pong or one-shot rule
  * and keep CurrentFrameIndex and CurrentFrameRectangle in step. A one-shot also raises
@@ -27,7 +27,7 @@ namespace PlainSight
         /// Holds milliseconds per frame: FPS 10 gives 1000 / 10 = 100, and Update compares it
         /// against elapsed milliseconds.
         /// </summary>
-        public float SecondsPerFrame;
+        public float MillisecondsPerFrame;
         /// <summary>
         /// Milliseconds gathered since the last frame change, reset to zero on each change.
         /// </summary>
@@ -42,13 +42,13 @@ namespace PlainSight
         public event AnimationCompleteDelegate AnimationComplete;
 
         /// <summary>
-        /// Converts to and from SecondsPerFrame; after the single-frame constructor the getter
+        /// Converts to and from MillisecondsPerFrame; after the single-frame constructor the getter
         /// yields 1000 / float.MaxValue, effectively zero.
         /// </summary>
         public float FPS
         {
-            get { return (1000.0f / SecondsPerFrame); }
-            set { SecondsPerFrame = (1000.0f / value); }
+            get { return (1000.0f / MillisecondsPerFrame); }
+            set { MillisecondsPerFrame = (1000.0f / value); }
         }
 
         public Animation.AnimationDirectionEnum AnimationDirection
@@ -76,20 +76,20 @@ namespace PlainSight
         public AnimationInstance(Animation animation, int startingFrame, float FPS)
         {
             this.Animation = animation;
-            SecondsPerFrame = 1000.0f / FPS;
+            MillisecondsPerFrame = 1000.0f / FPS;
             FrameTimer = 0;
             CurrentFrameIndex = startingFrame;
             CurrentFrameRectangle = animation.Frames[startingFrame];
         }
 
         /// <summary>
-        /// With SecondsPerFrame at float.MaxValue, FrameTimer can never exceed it, so Update never
+        /// With MillisecondsPerFrame at float.MaxValue, FrameTimer can never exceed it, so Update never
         /// changes frame and the instance shows startingFrame as a still image.
         /// </summary>
         public AnimationInstance(Animation animation, int startingFrame)
         {
             this.Animation = animation;
-            SecondsPerFrame = float.MaxValue;
+            MillisecondsPerFrame = float.MaxValue;
             FrameTimer = 0;
             CurrentFrameIndex = startingFrame;
             CurrentFrameRectangle = animation.Frames[startingFrame];
@@ -201,7 +201,7 @@ namespace PlainSight
         {
             FrameTimer += gameTime.ElapsedGameTime.Milliseconds * Globals.OptionVelocityFactor;
 
-            if (FrameTimer > SecondsPerFrame)
+            if (FrameTimer > MillisecondsPerFrame)
             {
                 if (Animation.AnimationDirection == Animation.AnimationDirectionEnum.Forward)
                 {
@@ -223,7 +223,7 @@ namespace PlainSight
         {
             FrameTimer += gameTime.ElapsedGameTime.Milliseconds;
 
-            if (FrameTimer > SecondsPerFrame)
+            if (FrameTimer > MillisecondsPerFrame)
             {
                 if (Animation.AnimationDirection == Animation.AnimationDirectionEnum.Forward)
                 {

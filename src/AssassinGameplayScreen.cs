@@ -177,9 +177,9 @@ internal class AssassinGameplayScreen : GamePlayScreen
 			}
 			else
 			{
-				foreach (Character item2 in EnemiesAndPlayers)
+				foreach (Character item in EnemiesAndPlayers)
 				{
-					if (item2 != player.PlayerCharacter && !(item2 is Sniper) && item2 is Assassin && item2.BoundingBox.Intersects(player.PlayerCharacter.BoundingBox) && item2.Alive)
+					if (item != player.PlayerCharacter && !(item is Sniper) && item is Assassin && item.BoundingBox.Intersects(player.PlayerCharacter.BoundingBox) && item.Alive)
 					{
 						assassinNearby = true;
 						break;
@@ -226,11 +226,11 @@ internal class AssassinGameplayScreen : GamePlayScreen
 		else if (p.PlayerCharacter.Alive)
 		{
 			p.PlayerCharacter.CanAttackThisAnimationCycle = false;
-			Character character2 = Character.FindOverlappingCharacter(p.PlayerCharacter, EnemiesAndPlayers);
-			if (character2 != null && !character2.IsMarkedForDeath)
+			Character target = Character.FindOverlappingCharacter(p.PlayerCharacter, EnemiesAndPlayers);
+			if (target != null && !target.IsMarkedForDeath)
 			{
 				Effects.AttackSound.Play();
-				character2.IsMarkedForDeath = true;
+				target.IsMarkedForDeath = true;
 				p.PlayerCharacter.Score++;
 				Globals.AssassinationCount++;
 			}

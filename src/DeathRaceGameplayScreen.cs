@@ -63,16 +63,16 @@ namespace PlainSight
             SpriteFont font = Globals.InstructionFont;
 
             string title = "Race to the Finish Line!";
-            string left = "Walk:";
-            string right = "Run:";
+            string walk = "Walk:";
+            string run = "Run:";
             string aim = "Aim:";
             string shoot = "Shoot:";
             string or = "or";
             if (Globals.Language == "schinese")
             {
                 title = "冲向终点线！";
-                left = "行走：";
-                right = "奔跑：";
+                walk = "行走：";
+                run = "奔跑：";
                 aim = "瞄准：";
                 shoot = "射击：";
                 or = "或";
@@ -112,12 +112,12 @@ namespace PlainSight
                 rightX = leftX + (RightColumnX - LeftColumnX);
             }
 
-            float leftGlyph = InstructionLayout.GlyphColumn(font, leftX, left, right);
+            float leftGlyph = InstructionLayout.GlyphColumn(font, leftX, walk, run);
             float rightGlyph = InstructionLayout.GlyphColumn(font, rightX, aim, shoot);
 
             InstructionLayout.DrawCentered(sb, font, title, TitleCenterX, TitleY, Color.Lime);
-            InstructionLayout.DrawRowAt(sb, font, left, or, leftX, leftGlyph, FirstRowY, Color.Lime, walkKey);
-            InstructionLayout.DrawRowAt(sb, font, right, or, leftX, leftGlyph, SecondRowY, Color.Lime, runKey);
+            InstructionLayout.DrawRowAt(sb, font, walk, or, leftX, leftGlyph, FirstRowY, Color.Lime, walkKey);
+            InstructionLayout.DrawRowAt(sb, font, run, or, leftX, leftGlyph, SecondRowY, Color.Lime, runKey);
             InstructionLayout.DrawRowAt(sb, font, aim, or, rightX, rightGlyph, FirstRowY, Color.Lime, aimTips);
             InstructionLayout.DrawRowAt(sb, font, shoot, or, rightX, rightGlyph, SecondRowY, Color.Lime, shootTips);
         }

@@ -633,8 +633,8 @@ namespace PlainSight
 			LobbyAvatar localEntry = NetworkManager.LocalPlayer == null ? null : FindAvatar(NetworkManager.LocalPlayer.SteamId);
 			if (localEntry != null)
 			{
-				Rectangle otherBoundingBox = localEntry.Character.BoundingBox;
-				Vector2 characterBase = new Vector2(otherBoundingBox.Center.X, otherBoundingBox.Bottom);
+				Rectangle boundingBox = localEntry.Character.BoundingBox;
+				Vector2 characterBase = new Vector2(boundingBox.Center.X, boundingBox.Bottom);
 				// a little extra radius once inside, so standing on the edge
 				// doesn't flicker in and out
 				float radius = ReadyCircleRadius + (InReadyCircle ? 10 : 0);
@@ -975,8 +975,8 @@ namespace PlainSight
 			{
 				float pulse = (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 8) + 1;
 				float scale = 1f + pulse * 0.08f;
-				int countdownAnchorMilliseconds = (int)Math.Ceiling(ReadyCountdownMilliseconds / 1000f);
-				string countdownText = StartingInText + countdownAnchorMilliseconds + "...";
+				int countdownSeconds = (int)Math.Ceiling(ReadyCountdownMilliseconds / 1000f);
+				string countdownText = StartingInText + countdownSeconds + "...";
 				Vector2 countdownSize = font.MeasureString(countdownText);
 				Vector2 countdownPosition = new Vector2(1280 - 50 - countdownSize.X / 2f, 645);
 				spriteBatch.DrawString(font, countdownText, countdownPosition + new Vector2(2, 2), Color.Black * TransitionAlpha, 0f, countdownSize / 2f, scale, SpriteEffects.None, 0);

@@ -154,24 +154,24 @@ namespace PlainSight
                 p.PlayerCharacter.Position = Utility.GetRandomLocation(-600, -320, 600, 320);
 
                 // Make sure the players don't intersect with the statues when they spawn.
-                bool inntersectWithStatue = true;
-                while (inntersectWithStatue)
+                bool intersectsStatue = true;
+                while (intersectsStatue)
                 {
                     p.PlayerCharacter.Position = Utility.GetRandomLocation(-600, -320, 600, 320);
 
                     if (!Globals.OptionNinjaPartyStatues)
                     {
-                        inntersectWithStatue = false;
+                        intersectsStatue = false;
                     }
 
                     foreach (Statue s in statueList)
                     {
                         if (p.PlayerCharacter.BoundingBox.Intersects(s.BoundingBox))
                         {
-                            inntersectWithStatue = true;
+                            intersectsStatue = true;
                             break;
                         }
-                        inntersectWithStatue = false;
+                        intersectsStatue = false;
                     }
                 }
 

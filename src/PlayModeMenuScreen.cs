@@ -31,30 +31,30 @@ namespace PlainSight
         {
             base.LoadContent();
 
-            MenuEntry localMenuEntry = new MenuEntry("Host Online Game");
-            MenuEntry onlineMEnuEntry = new MenuEntry("Join Online Game");
-            MenuEntry offlineMenuEntry = new MenuEntry("Local Play");
+            MenuEntry hostMenuEntry = new MenuEntry("Host Online Game");
+            MenuEntry joinMenuEntry = new MenuEntry("Join Online Game");
+            MenuEntry localMenuEntry = new MenuEntry("Local Play");
             MenuEntry backMenuEntry = new MenuEntry("Back");
 
             if (Globals.Language == "schinese")
             {
                 TitleText = "开始游戏";
-                localMenuEntry = new MenuEntry("创建联机游戏");
-                onlineMEnuEntry = new MenuEntry("加入联机游戏");
-                offlineMenuEntry = new MenuEntry("本地游戏");
+                hostMenuEntry = new MenuEntry("创建联机游戏");
+                joinMenuEntry = new MenuEntry("加入联机游戏");
+                localMenuEntry = new MenuEntry("本地游戏");
                 backMenuEntry = new MenuEntry("返回");
             }
 
-            localMenuEntry.Selected += HostMenuEntrySelected;
-            onlineMEnuEntry.Selected += JoinMenuEntrySelected;
-            offlineMenuEntry.Selected += LocalMenuEntrySelected;
+            hostMenuEntry.Selected += HostMenuEntrySelected;
+            joinMenuEntry.Selected += JoinMenuEntrySelected;
+            localMenuEntry.Selected += LocalMenuEntrySelected;
             backMenuEntry.Selected += OnCancel;
 
             menuEntries.Clear();
 
-            MenuEntries.Add(offlineMenuEntry);
             MenuEntries.Add(localMenuEntry);
-            MenuEntries.Add(onlineMEnuEntry);
+            MenuEntries.Add(hostMenuEntry);
+            MenuEntries.Add(joinMenuEntry);
             MenuEntries.Add(backMenuEntry);
         }
 

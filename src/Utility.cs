@@ -19,7 +19,7 @@ namespace PlainSight
 		/// Backing field for Random. It is created on first use and then shared, so every helper
 		/// draws from one sequence.
 		/// </summary>
-		private static Random r;
+		private static Random random;
 
 		/// <summary>
 		/// Crowd types 0 to 10 in CreateCrowdCharacter are the common ones, so RandomInt(0,
@@ -43,11 +43,11 @@ namespace PlainSight
 		{
 			get
 			{
-				if (r == null)
+				if (random == null)
 				{
-					r = new Random();
+					random = new Random();
 				}
-				return r;
+				return random;
 			}
 		}
 
@@ -336,22 +336,22 @@ namespace PlainSight
 		/// <returns>bool</returns>
 		public static bool CollidesWith(Vector2 a, Vector2 b, Vector2 c, Vector2 d, out Vector2 intersectionPoint)
 		{
-			// Despite their names, denominator and numerator1 hold the numerators of the
-			// parameters along ab and cd, and numerator2 is their shared divisor.
-			float denominator = ((d.X - c.X) * (a.Y - c.Y)) - ((d.Y - c.Y) * (a.X - c.X));
-			float numerator1 = ((b.X - a.X) * (a.Y - c.Y)) - ((b.Y - a.Y) * (a.X - c.X));
-			float numerator2 = ((d.Y - c.Y) * (b.X - a.X)) - ((d.X - c.X) * (b.Y - a.Y));
+			// ua and ub start as the numerators of the parameters along ab and cd, and
+			// denominator is their shared divisor.
+			float ua = ((d.X - c.X) * (a.Y - c.Y)) - ((d.Y - c.Y) * (a.X - c.X));
+			float ub = ((b.X - a.X) * (a.Y - c.Y)) - ((b.Y - a.Y) * (a.X - c.X));
+			float denominator = ((d.Y - c.Y) * (b.X - a.X)) - ((d.X - c.X) * (b.Y - a.Y));
 
 			bool rtn = false;
 			intersectionPoint = new Vector2(0, 0);
 
 			// Detect coincident lines
-			if (Math.Abs(numerator2) <= 0.00001f)
+			if (Math.Abs(denominator) <= 0.00001f)
 			{
 				// A near-zero divisor means the lines are parallel. When both numerators are near
 				// zero as well, the lines are collinear, and the method reports a hit at the
 				// midpoint of a and b.
-				if ((Math.Abs(denominator) <= 0.00001f) && (Math.Abs(numerator1) <= 0.00001f))
+				if ((Math.Abs(ua) <= 0.00001f) && (Math.Abs(ub) <= 0.00001f))
 				{
 					rtn = true;
 					intersectionPoint = (a + b) / 2;
@@ -359,16 +359,16 @@ namespace PlainSight
 			}
 			else
 			{
-				// After this division, denominator is the position along ab (0 at a, 1 at b) and
-				// numerator1 is the position along cd.
-				denominator /= numerator2;
-				numerator1 /= numerator2;
+				// After this division, ua is the position along ab (0 at a, 1 at b) and
+				// ub is the position along cd.
+				ua /= denominator;
+				ub /= denominator;
 
-				if (denominator >= 0 && denominator <= 1 && numerator1 >= 0 && numerator1 <= 1)
+				if (ua >= 0 && ua <= 1 && ub >= 0 && ub <= 1)
 				{
 					rtn = true;
-					intersectionPoint.X = a.X + (denominator * (b.X - a.X));
-					intersectionPoint.Y = a.Y + (denominator * (b.Y - a.Y));
+					intersectionPoint.X = a.X + (ua * (b.X - a.X));
+					intersectionPoint.Y = a.Y + (ua * (b.Y - a.Y));
 				}
 			}
 			return rtn;

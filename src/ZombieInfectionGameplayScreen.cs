@@ -362,20 +362,20 @@ namespace PlainSight
                     }
                 }
 
-                Vector2 p1ThumbMovement = input.GetLeftThumbstick(p.PlayerIndex);
-                p1ThumbMovement += input.GetRightThumbstick(p.PlayerIndex);
-                if (p1ThumbMovement.Length() > 1.0f)
+                Vector2 thumbMovement = input.GetLeftThumbstick(p.PlayerIndex);
+                thumbMovement += input.GetRightThumbstick(p.PlayerIndex);
+                if (thumbMovement.Length() > 1.0f)
                 {
-                    p1ThumbMovement.Normalize();
+                    thumbMovement.Normalize();
                 }
 
-                if ((p1ThumbMovement != Vector2.Zero)
-                    && (p1ThumbMovement.Length() > 0.3f))
+                if ((thumbMovement != Vector2.Zero)
+                    && (thumbMovement.Length() > 0.3f))
                 {
-                    p1ThumbMovement.Y *= -1.0f;
-                    p.PlayerCharacter.VelocityFactor = p1ThumbMovement.LengthSquared();
-                    p.Move(p1ThumbMovement);
-                    p.PlayerCharacter.FacingAngle = (float)Math.Atan2(p1ThumbMovement.Y, p1ThumbMovement.X);
+                    thumbMovement.Y *= -1.0f;
+                    p.PlayerCharacter.VelocityFactor = thumbMovement.LengthSquared();
+                    p.Move(thumbMovement);
+                    p.PlayerCharacter.FacingAngle = (float)Math.Atan2(thumbMovement.Y, thumbMovement.X);
                 }
                 else
                 {

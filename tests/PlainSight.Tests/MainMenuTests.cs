@@ -10,7 +10,7 @@ using Xunit;
 namespace PlainSight.Tests
 {
     // The main menu's Options, Adjust Screen, Credits and Exit, driven with the keyboard.
-    public class MainMenuJobsTests
+    public class MainMenuTests
     {
         // One update of the screens, 16 ms long, with exactly these keys held; held keys act once
         // an update, so this counts them where a frame of the harness may hold several updates.
