@@ -27,12 +27,8 @@ namespace PlainSight
             {
                 ViewableRectangle.ZoomedRectangle = ScreenManager.GraphicsDevice.PresentationParameters.Bounds;
             }
-            InputState inputState = input;
-            PlayerIndex? controllingPlayer = ControllingPlayer;
-            Vector2 leftStick = inputState.GetLeftThumbstick(controllingPlayer.Value);
-            InputState inputState2 = input;
-            controllingPlayer = ControllingPlayer;
-            Vector2 rightStick = inputState2.GetRightThumbstick(controllingPlayer.Value);
+            Vector2 leftStick = input.GetLeftThumbstick(ControllingPlayer.Value);
+            Vector2 rightStick = input.GetRightThumbstick(ControllingPlayer.Value);
             leftStick.Y *= -1f;
             rightStick.Y *= 1f;
             if (input.IsNewButtonPress(Buttons.A, ControllingPlayer, out var _) || input.IsNewKeyPress(Keys.Enter, null, out _))

@@ -38,9 +38,8 @@ namespace PlainSight
 
         public Animation(string TextureName, int framecount, int startingFrame, AnimationTypeEnum animType)
         {
-            var xm = Globals.ContentManager;
             TextureName = TextureName.ToLowerInvariant();
-            _animTexData = xm.Load<AnimationTextureData>(TextureName);
+            _animTexData = Globals.ContentManager.Load<AnimationTextureData>(TextureName);
             AnimationTexture = _animTexData.Texture;
             var allFrames = _animTexData.Frames;
             var allBBs = _animTexData.BoundingBoxes;

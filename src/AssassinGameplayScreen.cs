@@ -56,12 +56,11 @@ internal class AssassinGameplayScreen : GamePlayScreen
 				player.PlayerCharacter.IsNPC = false;
 				player.PlayerCharacter.Tint = player.PlayerColor;
 				player.PlayerCharacter.PlayerColor = player.PlayerColor;
-				((Sniper)(object)player.PlayerCharacter).ShotCount = Globals.OptionThiefAssassinShotCount;
+				((Sniper)player.PlayerCharacter).ShotCount = Globals.OptionThiefAssassinShotCount;
 			}
 			else
 			{
-				Character character2 = Utility.CreateCrowdCharacter(Utility.Random.Next(11));
-				player.PlayerCharacter = new Assassin(character2);
+				player.PlayerCharacter = new Assassin(Utility.CreateCrowdCharacter(Utility.Random.Next(11)));
 				player.PlayerCharacter.IsNPC = false;
 			}
 			player.PlayerCharacter.Position = Utility.GetRandomLocation(-600, -320, 600, 320);
@@ -167,7 +166,7 @@ internal class AssassinGameplayScreen : GamePlayScreen
 						if (item != player.PlayerCharacter && !(item is Assassin))
 						{
 							Vector2 offset = player.PlayerCharacter.Position - item.Position;
-							if ((float)offset.LengthSquared() < (float)Globals.OptionSniperRadius * (float)Globals.OptionSniperRadius && item.IsMarkedForDeath)
+							if (offset.LengthSquared() < (float)Globals.OptionSniperRadius * (float)Globals.OptionSniperRadius && item.IsMarkedForDeath)
 							{
 								item.HitPoints -= 10000;
 							}
@@ -201,7 +200,7 @@ internal class AssassinGameplayScreen : GamePlayScreen
 	{
 		if (p.PlayerCharacter is Sniper)
 		{
-			Sniper sniper = (Sniper)(object)p.PlayerCharacter;
+			Sniper sniper = (Sniper)p.PlayerCharacter;
 			if (!sniper.CanAttackThisAnimationCycle)
 			{
 				return;

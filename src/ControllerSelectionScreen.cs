@@ -83,10 +83,8 @@ namespace PlainSight
             knight = new BlueKnight();
             everyone = new Everyone();
 
-            int w = ScreenManager.GraphicsDevice.Viewport.Width;
-            int h = ScreenManager.GraphicsDevice.Viewport.Height;
-            w = 1280;
-            h = 720;
+            int w = ScreenManager.PictureWidth;
+            int h = ScreenManager.PictureHeight;
 
             font = ScreenManager.GameFont;
             _line = content.Load<Texture2D>(@"images\orb");
@@ -403,8 +401,7 @@ namespace PlainSight
                 Vector2 namePosition;
                 GetSlotPositions(i, playerCount, out characterPosition, out namePosition);
 
-                string Text = "Guest";
-                Text = "Player " + SlotNames[i];
+                string Text = "Player " + SlotNames[i];
                 if (Globals.Language == "schinese")
                 {
                     Text = "玩家 " + (i + 1);

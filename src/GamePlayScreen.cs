@@ -353,7 +353,7 @@ namespace PlainSight
 
                         foreach (Player p in PlayerList)
                         {
-                            Globals.KryptonLightEngine.Lights.Add(p.PlayerCharacter.CharacterLight as ILight2D);
+                            Globals.KryptonLightEngine.Lights.Add(p.PlayerCharacter.CharacterLight);
                             if (p.Slot >= 0 && p.Slot < DeathPosition.Length) DeathPosition[p.Slot] = p.PlayerCharacter.Position;
                         }
                     }
@@ -622,11 +622,8 @@ namespace PlainSight
 
         protected virtual void DrawBackground(GameTime gameTime)
         {
-            int x = 0;
-			int y = 0;
-			
 			this.ScreenManager.SpriteBatch.Begin();
-            this.ScreenManager.SpriteBatch.Draw(LevelBackground, new Rectangle(x, y, LevelBackground.Width, LevelBackground.Height), Color.White);
+            this.ScreenManager.SpriteBatch.Draw(LevelBackground, new Rectangle(0, 0, LevelBackground.Width, LevelBackground.Height), Color.White);
             this.ScreenManager.SpriteBatch.End();
         }
 
@@ -790,8 +787,7 @@ namespace PlainSight
 
             foreach (Character c in DeadBodies)
             {
-                Color color = new Color(63, 63, 63);
-                c.Tint = color;
+                c.Tint = new Color(63, 63, 63);
                 c.Draw(gameTime, this.ScreenManager.SpriteBatch);
             }
 

@@ -48,7 +48,6 @@ namespace PlainSight
                 CharacterAnimations.Add("dying_left", new Animation("Animations\\IceTroll-dying", 17, 119, Animation.AnimationTypeEnum.OneShot));
             }
 
-            CharacterAnimations = CharacterAnimations;
             CurrentAnimation = new AnimationInstance(CharacterAnimations["stand_down"], 0, 10f);
             CharacterAttackFrame = 9;
             HitPoints = MaxHitPoints = 1000;

@@ -37,11 +37,11 @@ internal class LiveScoreboard
 		float slide = 1f - (float)Math.Exp(-12.0 * gameTime.ElapsedGameTime.TotalSeconds);
 		float pulse = (float)Math.Sin(now * 6f) + 1f;
 		bool leaderHasScored = Ordered.Count > 0 && ScoreOf(Ordered[0]) > 0;
-		float top = CenterY - (float)(Ordered.Count - 1) * RowSpacing / 2f;
+		float top = CenterY - (Ordered.Count - 1) * RowSpacing / 2f;
 		for (int i = 0; i < Ordered.Count; i++)
 		{
 			Player player = Ordered[i];
-			float targetY = top + (float)i * RowSpacing;
+			float targetY = top + i * RowSpacing;
 			if (RowY.TryGetValue(player, out var y))
 			{
 				y += (targetY - y) * slide;
@@ -57,7 +57,7 @@ internal class LiveScoreboard
 				scale *= 1f + pulse * 0.02f;
 			}
 			string text = player.PlayerName + ": " + ScoreOf(player);
-			Vector2 origin = new Vector2(0f, (float)font.LineSpacing / 2f);
+			Vector2 origin = new Vector2(0f, font.LineSpacing / 2f);
 			Vector2 position = new Vector2(OriginX, y);
 			sb.DrawString(font, text, position + new Vector2(2f, 2f), Color.Black, 0f, origin, scale, SpriteEffects.None, 0f);
 			sb.DrawString(font, text, position, player.PlayerColor, 0f, origin, scale, SpriteEffects.None, 0f);

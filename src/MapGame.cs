@@ -44,7 +44,6 @@ namespace PlainSight
             Globals.ContentManager = Content;
             Globals.SpriteBatch = screenManager.SpriteBatch;
             // Play some music on a loop.
-            float initialVol = MediaPlayer.Volume;
             MediaPlayer.Volume = 1f;
             MediaPlayer.IsRepeating = true;
             Effects.GameplayMusic = Globals.ContentManager.Load<Song>(@"music\GameplayMusic");

@@ -151,7 +151,7 @@ internal class NinjaParty2GameplayScreen : GamePlayScreen
 					}
 					if (input.IsNewButtonPress(Buttons.Y, player.PlayerIndex, out ActingPlayer))
 					{
-						Ninja ninja = (Ninja)(object)player.PlayerCharacter;
+						Ninja ninja = (Ninja)player.PlayerCharacter;
 						if (ninja.CanThrowSmoke)
 						{
 							ninja.SmokeBombs--;
@@ -179,7 +179,7 @@ internal class NinjaParty2GameplayScreen : GamePlayScreen
 				for (int i = 0; i < 5; i++)
 				{
 					Vector2 offset = StatueList[i].Position + new Vector2(0f, 10f) - player.PlayerCharacter.Position;
-					if ((float)offset.LengthSquared() < 625f)
+					if (offset.LengthSquared() < 625f)
 					{
 						TouchStatue(player, i);
 					}

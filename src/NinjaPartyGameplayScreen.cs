@@ -108,8 +108,7 @@ namespace PlainSight
             // Create random NPCs.
             for (int i = 0; i < Globals.OptionNinjaPartyNPCCount; i++)
             {
-                Character npc = null;
-                npc = new Ninja();
+                Character npc = new Ninja();
                 npc.Brain = new AI();
                 npc.Position = Utility.GetRandomLocation(-600, -320, 600, 320);
                 npc.IsNPC = true;

@@ -195,7 +195,7 @@ namespace PlainSight
 
                 NetworkPlayer np = NetworkManager.FindPlayer(id);
                 player.PlayerName = np != null ? np.Name : SteamFriends.GetFriendPersonaName(id);
-                player.Team = (Team)(np != null ? (int)np.Team : (int)Team.PC);
+                player.Team = np != null ? np.Team : Team.PC;
 
                 PlayerList.Add(player);
                 SlotIds.Add(id);

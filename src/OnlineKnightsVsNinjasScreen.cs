@@ -67,7 +67,7 @@ namespace PlainSight
                 foreach (Character c in EnemiesAndPlayers)
                 {
                     if (!CanPossess(p, c)) continue;
-                    int x = (int)System.Math.Round((double)c.Position.X);
+                    int x = (int)System.Math.Round(c.Position.X);
                     if (p.Team == Team.Knight && (x == -512 || x == 512)) continue;
                     options.Add(c);
                 }

@@ -76,7 +76,6 @@ namespace PlainSight
 
         public override void LoadContent()
         {
-            _ = Globals.ContentManager;
             font = ScreenManager.GameFont;
             ninja = new Ninja();
             sniper = new Sniper();

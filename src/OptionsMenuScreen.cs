@@ -128,8 +128,8 @@ namespace PlainSight
             ResetDefaultsMenuEntry.Selected += ResetDefaultsMenuEntry_Selected;
             AdjustScreenMenuEntry.Selected += AdjustScreenMenuEntry_Selected;
 
-            MenuEntries.Add((MenuEntry)MusicVolumeMenuEntry);
-            MenuEntries.Add((MenuEntry)SoundVolumeMenuEntry);
+            MenuEntries.Add(MusicVolumeMenuEntry);
+            MenuEntries.Add(SoundVolumeMenuEntry);
             MenuEntries.Add(AdjustScreenMenuEntry);
             MenuEntries.Add(TimerLengthMenuEntry);
             MenuEntries.Add(VelocityMenuEntry);

@@ -8,9 +8,9 @@ namespace PlainSight.Tests
     {
         static long SpritesDrawn(GameScreen screen)
         {
-            long before = (long)Globals.GraphicsDevice.Metrics.SpriteCount;
+            long before = Globals.GraphicsDevice.Metrics.SpriteCount;
             screen.Draw(new GameTime());
-            return (long)Globals.GraphicsDevice.Metrics.SpriteCount - before;
+            return Globals.GraphicsDevice.Metrics.SpriteCount - before;
         }
 
         [Fact]
