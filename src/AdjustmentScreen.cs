@@ -46,7 +46,7 @@ namespace PlainSight
                 ViewableRectangle.ZoomedRectangle = ViewableRectangle.BestFit(GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width, GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height);
                 if (Globals.Windowed)
                 {
-                    ViewableRectangle.ZoomedRectangle = new(0, 0, 1280, 720);
+                    ViewableRectangle.ZoomedRectangle = new(0, 0, ScreenManager.PictureWidth, ScreenManager.PictureHeight);
                 }
             }
             if (rightStick.X > 0.5f)

@@ -41,7 +41,7 @@ internal class AssassinGameplayScreen : GamePlayScreen
 		Globals.RoundsPlayed++;
 		for (int i = 0; i < Globals.OptionAssassinNPCCount; i++)
 		{
-			Character character = Utility.CreateCrowdCharacter(Utility.Random.Next(11));
+			Character character = Utility.CreateCrowdCharacter(Utility.Random.Next(Utility.CommonCrowdTypeCount));
 			character.Brain = new AI();
 			character.Position = Utility.GetRandomLocation(-600, -320, 600, 320);
 			EnemiesAndPlayers.Add(character);
@@ -60,7 +60,7 @@ internal class AssassinGameplayScreen : GamePlayScreen
 			}
 			else
 			{
-				player.PlayerCharacter = new Assassin(Utility.CreateCrowdCharacter(Utility.Random.Next(11)));
+				player.PlayerCharacter = new Assassin(Utility.CreateCrowdCharacter(Utility.Random.Next(Utility.CommonCrowdTypeCount)));
 				player.PlayerCharacter.IsNPC = false;
 			}
 			player.PlayerCharacter.Position = Utility.GetRandomLocation(-600, -320, 600, 320);
@@ -103,10 +103,10 @@ internal class AssassinGameplayScreen : GamePlayScreen
 			footnote = "受害者只在被看见时死亡！";
 		}
 		Texture2D attackButton = (ButtonGlyphs.UsingKeyboard ? ButtonGlyphs.MouseLeft : ButtonGlyphs.Get(Buttons.A));
-		InstructionLayout.DrawLines(sb, font, assassinLines, 167f, 345f, 72f, Color.Lime);
-		InstructionLayout.DrawSentenceLeft(sb, font, killSentence, attackButton, null, 167f, 561f, Color.Lime);
-		InstructionLayout.DrawLines(sb, font, sniperLines, 780f, 345f, 72f, Color.Red);
-		InstructionLayout.DrawSentenceLeft(sb, font, shootSentence, attackButton, null, 780f, 417f, Color.Red);
+		InstructionLayout.DrawLines(sb, font, assassinLines, AssassinColumnX, OrdersY, OrderSpacing, Color.Lime);
+		InstructionLayout.DrawSentenceLeft(sb, font, killSentence, attackButton, null, AssassinColumnX, KillRowY, Color.Lime);
+		InstructionLayout.DrawLines(sb, font, sniperLines, SniperColumnX, OrdersY, OrderSpacing, Color.Red);
+		InstructionLayout.DrawSentenceLeft(sb, font, shootSentence, attackButton, null, SniperColumnX, ShootRowY, Color.Red);
 		InstructionLayout.DrawFootnote(sb, font, footnote);
 	}
 

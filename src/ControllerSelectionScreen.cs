@@ -74,7 +74,7 @@ namespace PlainSight
             InputState.KeyboardPlayerActive = false;
             FlyIn = new LoadingScreenFlyIn();
             FadeOutTimer = new Timer();
-            FadeOutTimer.MillisecondsUntilExpire = 1000f;
+            FadeOutTimer.MillisecondsUntilExpire = LoadingScreenFlyIn.DurationMilliseconds;
             FadeOutTimer.OnTimerExpired += new OnTimerExpiredHandler(FadeOutTimer_OnTimerExpired);
 
             PlayerList = new List<Player>();

@@ -75,7 +75,7 @@ namespace PlainSight
                 TargetLocation = c.Position + new Vector2(10000, 0);
                 CurrentAIState = AIState.MovingToLocation;
                 c.CurrentCharacterState = Character.CharacterState.Moving;
-                c.VelocityFactor = 1.2f;
+                c.VelocityFactor = DeathRaceGameplayScreen.RunSpeed;
             }
         }
     }

@@ -178,7 +178,7 @@ namespace PlainSight
                 Character racer = CreateRacer(racerTypes[i]);
                 racer.Position = new Vector2(40f, 100f + i * spacing);
                 racer.Position = camera.ConvertScreenToWorld(racer.Position);
-                racer.VelocityFactor = 0.5f;
+                racer.VelocityFactor = WalkSpeed;
                 racer.FacingAngle = 0;
                 racer.CurrentAnimation = new AnimationInstance(racer.CharacterAnimations["stand_right"], 0);
                 racer.Brain = new DeathRaceAI();

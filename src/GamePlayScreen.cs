@@ -131,13 +131,13 @@ namespace PlainSight
 			EndingPositions[0] = StartingPositions[0] + new Vector2(-1 * (StartingPositions[0].X + SourceRectangles[0].Width), 0);
 			EndingPositions[1] = StartingPositions[1] + new Vector2(0, -1 * (StartingPositions[1].Y + SourceRectangles[1].Height));
 			EndingPositions[2] = StartingPositions[2] + new Vector2(0, -1 * (StartingPositions[2].Y + SourceRectangles[2].Height));
-			EndingPositions[3] = StartingPositions[3] + new Vector2(1280 - StartingPositions[3].X, 0);
-			EndingPositions[4] = StartingPositions[4] + new Vector2(1280 - StartingPositions[4].X, 00);
-			EndingPositions[5] = StartingPositions[5] + new Vector2(1280 - StartingPositions[5].X, 0);
-			EndingPositions[6] = StartingPositions[6] + new Vector2(1280 - StartingPositions[6].X, 0);
-			EndingPositions[7] = StartingPositions[7] + new Vector2(0, 720 - StartingPositions[7].Y);
-			EndingPositions[8] = StartingPositions[8] + new Vector2(0, 720 - StartingPositions[8].Y);
-			EndingPositions[9] = StartingPositions[9] + new Vector2(1280 - StartingPositions[9].X, 0);
+			EndingPositions[3] = StartingPositions[3] + new Vector2(ScreenManager.PictureWidth - StartingPositions[3].X, 0);
+			EndingPositions[4] = StartingPositions[4] + new Vector2(ScreenManager.PictureWidth - StartingPositions[4].X, 0);
+			EndingPositions[5] = StartingPositions[5] + new Vector2(ScreenManager.PictureWidth - StartingPositions[5].X, 0);
+			EndingPositions[6] = StartingPositions[6] + new Vector2(ScreenManager.PictureWidth - StartingPositions[6].X, 0);
+			EndingPositions[7] = StartingPositions[7] + new Vector2(0, ScreenManager.PictureHeight - StartingPositions[7].Y);
+			EndingPositions[8] = StartingPositions[8] + new Vector2(0, ScreenManager.PictureHeight - StartingPositions[8].Y);
+			EndingPositions[9] = StartingPositions[9] + new Vector2(ScreenManager.PictureWidth - StartingPositions[9].X, 0);
 		}
 
         public override void LoadContent()
@@ -152,7 +152,7 @@ namespace PlainSight
 			Globals.KryptonLightEngine.Lights.Clear();
             font = this.ScreenManager.GameFont;
             
-            camera = new Camera2D(this.ScreenManager.GraphicsDevice, 1280, 720);
+            camera = new Camera2D(this.ScreenManager.GraphicsDevice, ScreenManager.PictureWidth, ScreenManager.PictureHeight);
             camera.MinZoom = 1;
             camera.MaxZoom = 1;
 
@@ -165,8 +165,8 @@ namespace PlainSight
 
             int screenWidth = this.ScreenManager.GraphicsDevice.Viewport.Width;
             int screenHeight = this.ScreenManager.GraphicsDevice.Viewport.Height;
-            screenWidth = 1280;
-            screenHeight = 720;
+            screenWidth = ScreenManager.PictureWidth;
+            screenHeight = ScreenManager.PictureHeight;
 
             // Up to eight score positions: two rows of four, ScoreRowSpacing apart.
             CharacterScorePositions = new Vector2[MaxScoreSlots];
@@ -566,7 +566,7 @@ namespace PlainSight
 					{
 						string label = Globals.Language == "schinese" ? "出发！" : "Go!";
 						Vector2 aPos = new Vector2(PromptBar.Right(font, label), 650f);
-						Vector2 labelPos = new Vector2(aPos.X + 75f, aPos.Y + 10f);
+						Vector2 labelPos = new Vector2(aPos.X + PromptBar.LabelOffsetX, aPos.Y + 10f);
 						PromptBar.DrawGlyph(this.ScreenManager.SpriteBatch, AButton, aPos, Color.White);
 						PromptBar.DrawLabel(this.ScreenManager.SpriteBatch, font, label, labelPos, Color.Yellow, pulseScale);
 					}
@@ -660,20 +660,20 @@ namespace PlainSight
 
             // B: return to the main menu.
             PromptBar.DrawGlyph(sb, BButton, new Vector2(PromptBar.Left, 650f), Color.White);
-            PromptBar.DrawLabel(sb, font, mainMenuLabel, new Vector2(PromptBar.Left + 75f, promptsY), Color.White);
+            PromptBar.DrawLabel(sb, font, mainMenuLabel, new Vector2(PromptBar.Left + PromptBar.LabelOffsetX, promptsY), Color.White);
 
             // X: swap teams via controller selection screen (team modes only).
             if (ShowSwapTeamsPrompt)
             {
                 float xX = PromptBar.Center(font, swapLabel);
                 PromptBar.DrawGlyph(sb, XButton, new Vector2(xX, 650f), Color.White);
-                PromptBar.DrawLabel(sb, font, swapLabel, new Vector2(xX + 75f, promptsY), Color.White);
+                PromptBar.DrawLabel(sb, font, swapLabel, new Vector2(xX + PromptBar.LabelOffsetX, promptsY), Color.White);
             }
 
             // A: another round, same roster — the emphasized option.
             float modeX = PromptBar.Right(font, againLabel);
             PromptBar.DrawGlyph(sb, AButton, new Vector2(modeX, 650f), Color.White);
-            PromptBar.DrawLabel(sb, font, againLabel, new Vector2(modeX + 75f, promptsY), Color.Yellow, pulseScale);
+            PromptBar.DrawLabel(sb, font, againLabel, new Vector2(modeX + PromptBar.LabelOffsetX, promptsY), Color.Yellow, pulseScale);
 		}
 
         /// <summary>

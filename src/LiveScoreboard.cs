@@ -34,7 +34,7 @@ internal class LiveScoreboard
 		float now = (float)gameTime.TotalGameTime.TotalSeconds;
 		StampScoreChanges(players, now);
 		SortByScore(players);
-		float slide = 1f - (float)Math.Exp(-12.0 * gameTime.ElapsedGameTime.TotalSeconds);
+		float slide = 1f - (float)Math.Exp(-SlideSpeed * gameTime.ElapsedGameTime.TotalSeconds);
 		float pulse = (float)Math.Sin(now * 6f) + 1f;
 		bool leaderHasScored = Ordered.Count > 0 && ScoreOf(Ordered[0]) > 0;
 		float top = CenterY - (Ordered.Count - 1) * RowSpacing / 2f;

@@ -45,13 +45,13 @@ namespace PlainSight
             OffScreenPositions[0] = AssembledPositions[0] + new Vector2(-1f * (AssembledPositions[0].X + SourceRectangles[0].Width), 0f);
             OffScreenPositions[1] = AssembledPositions[1] + new Vector2(0f, -1f * (AssembledPositions[1].Y + SourceRectangles[1].Height));
             OffScreenPositions[2] = AssembledPositions[2] + new Vector2(0f, -1f * (AssembledPositions[2].Y + SourceRectangles[2].Height));
-            OffScreenPositions[3] = AssembledPositions[3] + new Vector2(1280f - AssembledPositions[3].X, 0f);
-            OffScreenPositions[4] = AssembledPositions[4] + new Vector2(1280f - AssembledPositions[4].X, 0f);
-            OffScreenPositions[5] = AssembledPositions[5] + new Vector2(1280f - AssembledPositions[5].X, 0f);
-            OffScreenPositions[6] = AssembledPositions[6] + new Vector2(1280f - AssembledPositions[6].X, 0f);
-            OffScreenPositions[7] = AssembledPositions[7] + new Vector2(0f, 720f - AssembledPositions[7].Y);
-            OffScreenPositions[8] = AssembledPositions[8] + new Vector2(0f, 720f - AssembledPositions[8].Y);
-            OffScreenPositions[9] = AssembledPositions[9] + new Vector2(1280f - AssembledPositions[9].X, 0f);
+            OffScreenPositions[3] = AssembledPositions[3] + new Vector2(ScreenManager.PictureWidth - AssembledPositions[3].X, 0f);
+            OffScreenPositions[4] = AssembledPositions[4] + new Vector2(ScreenManager.PictureWidth - AssembledPositions[4].X, 0f);
+            OffScreenPositions[5] = AssembledPositions[5] + new Vector2(ScreenManager.PictureWidth - AssembledPositions[5].X, 0f);
+            OffScreenPositions[6] = AssembledPositions[6] + new Vector2(ScreenManager.PictureWidth - AssembledPositions[6].X, 0f);
+            OffScreenPositions[7] = AssembledPositions[7] + new Vector2(0f, ScreenManager.PictureHeight - AssembledPositions[7].Y);
+            OffScreenPositions[8] = AssembledPositions[8] + new Vector2(0f, ScreenManager.PictureHeight - AssembledPositions[8].Y);
+            OffScreenPositions[9] = AssembledPositions[9] + new Vector2(ScreenManager.PictureWidth - AssembledPositions[9].X, 0f);
         }
 
         public void Draw(SpriteBatch spriteBatch, float delta)

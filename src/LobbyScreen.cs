@@ -164,7 +164,7 @@ namespace PlainSight
 				Effects.ParticleManager.Add(Effects.StatueBeams);
 
 			// The lobby is a fixed 1280x720 world; zoom/position clamps keep the camera still.
-			camera = new Camera2D(ScreenManager.GraphicsDevice, 1280, 720);
+			camera = new Camera2D(ScreenManager.GraphicsDevice, ScreenManager.PictureWidth, ScreenManager.PictureHeight);
 			camera.MinZoom = 1f;
 			camera.MaxZoom = 1f;
 			camera.MinPosition = Vector2.Zero;
@@ -978,7 +978,7 @@ namespace PlainSight
 				int countdownSeconds = (int)Math.Ceiling(ReadyCountdownMilliseconds / 1000f);
 				string countdownText = StartingInText + countdownSeconds + "...";
 				Vector2 countdownSize = font.MeasureString(countdownText);
-				Vector2 countdownPosition = new Vector2(1280 - 50 - countdownSize.X / 2f, 645);
+				Vector2 countdownPosition = new Vector2(ScreenManager.PictureWidth - 50 - countdownSize.X / 2f, 645);
 				spriteBatch.DrawString(font, countdownText, countdownPosition + new Vector2(2, 2), Color.Black * TransitionAlpha, 0f, countdownSize / 2f, scale, SpriteEffects.None, 0);
 				spriteBatch.DrawString(font, countdownText, countdownPosition, Color.Yellow * TransitionAlpha, 0f, countdownSize / 2f, scale, SpriteEffects.None, 0);
 			}

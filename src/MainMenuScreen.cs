@@ -66,13 +66,13 @@ namespace PlainSight
             EndingPositions[0] = StartingPositions[0] + new Vector2(-1f * (StartingPositions[0].X + SourceRectangles[0].Width), 0f);
             EndingPositions[1] = StartingPositions[1] + new Vector2(0f, -1f * (StartingPositions[1].Y + SourceRectangles[1].Height));
             EndingPositions[2] = StartingPositions[2] + new Vector2(0f, -1f * (StartingPositions[2].Y + SourceRectangles[2].Height));
-            EndingPositions[3] = StartingPositions[3] + new Vector2(1280f - StartingPositions[3].X, 0f);
-            EndingPositions[4] = StartingPositions[4] + new Vector2(1280f - StartingPositions[4].X, 0f);
-            EndingPositions[5] = StartingPositions[5] + new Vector2(1280f - StartingPositions[5].X, 0f);
-            EndingPositions[6] = StartingPositions[6] + new Vector2(1280f - StartingPositions[6].X, 0f);
-            EndingPositions[7] = StartingPositions[7] + new Vector2(0f, 720f - StartingPositions[7].Y);
-            EndingPositions[8] = StartingPositions[8] + new Vector2(0f, 720f - StartingPositions[8].Y);
-            EndingPositions[9] = StartingPositions[9] + new Vector2(1280f - StartingPositions[9].X, 0f);
+            EndingPositions[3] = StartingPositions[3] + new Vector2(ScreenManager.PictureWidth - StartingPositions[3].X, 0f);
+            EndingPositions[4] = StartingPositions[4] + new Vector2(ScreenManager.PictureWidth - StartingPositions[4].X, 0f);
+            EndingPositions[5] = StartingPositions[5] + new Vector2(ScreenManager.PictureWidth - StartingPositions[5].X, 0f);
+            EndingPositions[6] = StartingPositions[6] + new Vector2(ScreenManager.PictureWidth - StartingPositions[6].X, 0f);
+            EndingPositions[7] = StartingPositions[7] + new Vector2(0f, ScreenManager.PictureHeight - StartingPositions[7].Y);
+            EndingPositions[8] = StartingPositions[8] + new Vector2(0f, ScreenManager.PictureHeight - StartingPositions[8].Y);
+            EndingPositions[9] = StartingPositions[9] + new Vector2(ScreenManager.PictureWidth - StartingPositions[9].X, 0f);
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace PlainSight
 
             InputState.KeyboardPlayerActive = false;
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < InputState.MaxInputs; i++)
             {
                 GamePad.SetVibration((PlayerIndex)i, 0f, 0f);
             }

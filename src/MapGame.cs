@@ -30,8 +30,8 @@ namespace PlainSight
 
             // Setting up the window
             graphics = new GraphicsDeviceManager(this);
-            graphics.PreferredBackBufferWidth = 1280;
-            graphics.PreferredBackBufferHeight = 720;
+            graphics.PreferredBackBufferWidth = ScreenManager.PictureWidth;
+            graphics.PreferredBackBufferHeight = ScreenManager.PictureHeight;
             graphics.PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8;
             IsMouseVisible = true;
             TextInputEXT.Attach(Window);

@@ -106,7 +106,7 @@ namespace PlainSight
             }
 
             float ThumbReturn = 0;
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < InputState.MaxInputs; i++)
             {
                 float Test = input.GetLeftThumbstick((PlayerIndex)i).X;
                 if (System.Math.Abs(Test) > System.Math.Abs(ThumbReturn))

@@ -53,7 +53,7 @@ namespace PlainSight
         public static List<Player> BuildRosterPlayers()
         {
             var roster = new List<Player>();
-            for (int i = 0; i < NetworkManager.Players.Count && i < 8; i++)
+            for (int i = 0; i < NetworkManager.Players.Count && i < NetworkManager.MaxPlayers; i++)
             {
                 var p = new Player((PlayerIndex)i);
                 p.PlayerColor = LobbyScreen.SlotColors[i];

@@ -199,7 +199,7 @@ namespace PlainSight
                 if (input.IsButtonDown(Buttons.A, null, out unused) || input.IsKeyDown(Keys.D, null, out unused))
                 {
                     //Slow pace
-                    c.VelocityFactor = 0.5f;
+                    c.VelocityFactor = DeathRaceGameplayScreen.WalkSpeed;
                     c.CurrentAnimation.FPS = 10;
                     local.Move(new Microsoft.Xna.Framework.Vector2(1, 0));
                     c.FacingAngle = 0;
@@ -207,7 +207,7 @@ namespace PlainSight
                 else if (input.IsKeyDown(Keys.W, null, out unused) || input.IsButtonDown(Buttons.Y, null, out unused))
                 {
                     //Full pace
-                    c.VelocityFactor = 1.2f;
+                    c.VelocityFactor = DeathRaceGameplayScreen.RunSpeed;
                     c.CurrentAnimation.FPS = 20;
                     local.Move(new Microsoft.Xna.Framework.Vector2(1, 0));
                     c.FacingAngle = 0;
@@ -327,7 +327,7 @@ namespace PlainSight
             {
                 writer.Write(sniper.Position.X);
                 writer.Write(sniper.Position.Y);
-                writer.Write(victim == null ? (ushort)65535 : (ushort)victim.NetworkId);
+                writer.Write(victim == null ? NetGameSession.NoCharacter : (ushort)victim.NetworkId);
                 NetworkManager.SendToAll(NetMessageType.DeathRaceShot, stream.ToArray(), reliable: true);
             }
 

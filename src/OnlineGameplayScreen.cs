@@ -164,7 +164,7 @@ namespace PlainSight
         private List<CSteamID> CurrentRosterIds()
         {
             List<CSteamID> ids = new List<CSteamID>();
-            for (int i = 0; i < NetworkManager.Players.Count && i < 8; i++)
+            for (int i = 0; i < NetworkManager.Players.Count && i < NetworkManager.MaxPlayers; i++)
             {
                 ids.Add(NetworkManager.Players[i].SteamId);
             }
@@ -178,7 +178,7 @@ namespace PlainSight
             PlayerList.Clear();
             SlotIds.Clear();
 
-            for (int i = 0; i < ids.Count && i < 8; i++)
+            for (int i = 0; i < ids.Count && i < NetworkManager.MaxPlayers; i++)
             {
                 CSteamID id = ids[i];
 
@@ -851,13 +851,13 @@ namespace PlainSight
             // fresh round, so a client waits - and can leave again.
             float leftCenter = PromptBar.Left;
             PromptBar.DrawGlyph(spriteBatch, BButton, new Vector2(leftCenter, 650f), Color.White);
-            PromptBar.DrawLabel(spriteBatch, font, BackText, new Vector2(leftCenter + 75f, 660f), Color.White);
+            PromptBar.DrawLabel(spriteBatch, font, BackText, new Vector2(leftCenter + PromptBar.LabelOffsetX, 660f), Color.White);
 
             if (ShowSwapTeamsPrompt)
             {
                 float swapCenter = PromptBar.Center(font, SwapTeamsText);
                 PromptBar.DrawGlyph(spriteBatch, XButton, new Vector2(swapCenter, 650f), Color.White);
-                PromptBar.DrawLabel(spriteBatch, font, SwapTeamsText, new Vector2(swapCenter + 75f, 660f), Color.White);
+                PromptBar.DrawLabel(spriteBatch, font, SwapTeamsText, new Vector2(swapCenter + PromptBar.LabelOffsetX, 660f), Color.White);
             }
 
             if (NetworkManager.IsHost)
@@ -867,7 +867,7 @@ namespace PlainSight
 
                 float rightCenter = PromptBar.Right(font, AgainText);
                 PromptBar.DrawGlyph(spriteBatch, AButton, new Vector2(rightCenter, 650f), Color.White);
-                PromptBar.DrawLabel(spriteBatch, font, AgainText, new Vector2(rightCenter + 75f, 660f), Color.Yellow, insideScale);
+                PromptBar.DrawLabel(spriteBatch, font, AgainText, new Vector2(rightCenter + PromptBar.LabelOffsetX, 660f), Color.Yellow, insideScale);
             }
             else
             {

@@ -301,7 +301,7 @@ namespace PlainSight
 
         protected override void InitializeGame()
         {
-            radius = 1700f;
+            radius = NinjaBattlegroundGameplayScreen.STARTINGRADIUS;
             CircleMoving = false;
             if (NetworkManager.IsHost)
                 circleTarget = Utility.GetRandomLocation(-150, -100, 150, 100);
@@ -319,7 +319,7 @@ namespace PlainSight
         {
             foreach (Character c in EnemiesAndPlayers)
             {
-                if (!c.IsNPC || c is Statue || Utility.RandomInt(0, 100) >= 50) continue;
+                if (!c.IsNPC || c is Statue || Utility.RandomInt(0, 100) >= NinjaBattlegroundGameplayScreen.PercentSmartBrain) continue;
                 c.Brain = new NinjaBattlegroundsAI { CircleCenter = circleTarget, Radius = (int)radius };
             }
         }
@@ -330,10 +330,10 @@ namespace PlainSight
             circleTimerStopped?.Stop();
             circleTimerMoving = new Timer();
             circleTimerMoving.OnTimerExpired += StopMovingCircle;
-            circleTimerMoving.MillisecondsUntilExpire = 4000f;
+            circleTimerMoving.MillisecondsUntilExpire = NinjaBattlegroundGameplayScreen.CIRCLEMOVINGTIME * 1000;
             circleTimerStopped = new Timer();
             circleTimerStopped.OnTimerExpired += SetMovingCircle;
-            circleTimerStopped.MillisecondsUntilExpire = 10000f;
+            circleTimerStopped.MillisecondsUntilExpire = NinjaBattlegroundGameplayScreen.CIRCLESTOPPEDTIME * 1000;
             circleTimerStopped.Start();
         }
 
@@ -343,8 +343,8 @@ namespace PlainSight
             CircleMoving = true;
             if (radius < 750f)
             {
-                circleTimerMoving.MillisecondsUntilExpire = 2000f;
-                circleTimerStopped.MillisecondsUntilExpire = 13000f;
+                circleTimerMoving.MillisecondsUntilExpire = NinjaBattlegroundGameplayScreen.CIRCLEMOVINGTIMELATE * 1000;
+                circleTimerStopped.MillisecondsUntilExpire = NinjaBattlegroundGameplayScreen.CIRCLESTOPPEDTIMELATE * 1000;
             }
             circleTimerMoving.Reset();
             circleTimerMoving.Start();
@@ -356,8 +356,8 @@ namespace PlainSight
             CircleMoving = false;
             if (radius < 750f)
             {
-                circleTimerMoving.MillisecondsUntilExpire = 2000f;
-                circleTimerStopped.MillisecondsUntilExpire = 13000f;
+                circleTimerMoving.MillisecondsUntilExpire = NinjaBattlegroundGameplayScreen.CIRCLEMOVINGTIMELATE * 1000;
+                circleTimerStopped.MillisecondsUntilExpire = NinjaBattlegroundGameplayScreen.CIRCLESTOPPEDTIMELATE * 1000;
             }
             circleTimerStopped.Reset();
             circleTimerStopped.Start();
@@ -394,7 +394,7 @@ namespace PlainSight
             // Everything that moves the rules is host-side; clients just render the synced circle.
             if (NetworkManager.IsHost)
             {
-                if (CircleMoving) radius -= (float)gameTime.ElapsedGameTime.TotalMilliseconds / 20f;
+                if (CircleMoving) radius -= (float)gameTime.ElapsedGameTime.TotalMilliseconds / NinjaBattlegroundGameplayScreen.CIRCLESPEED;
                 foreach (Character c in EnemiesAndPlayers)
                 {
                     if (c is Statue) continue;
@@ -442,7 +442,7 @@ namespace PlainSight
                 ScreenManager.SpriteBatch.Begin(SpriteSortMode.BackToFront, null, SamplerState.PointClamp,
                     null, null, null, Camera2D.View);
                 ScreenManager.SpriteBatch.Draw(circle, circleTarget, null, new Color(0, 0, 255, 128), 0f,
-                    new Vector2(circle.Width / 2, circle.Height / 2), radius / 1050f, SpriteEffects.None, 0f);
+                    new Vector2(circle.Width / 2, circle.Height / 2), radius / NinjaBattlegroundGameplayScreen.SPRITEIMAGESIZE, SpriteEffects.None, 0f);
                 ScreenManager.SpriteBatch.End();
             }
         }

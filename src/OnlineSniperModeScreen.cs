@@ -71,7 +71,7 @@ namespace PlainSight
                 {
                     //Sniper slots keep 255
                     DisguiseTypes[i] = PlayerList[i].Team == Team.Sniper
-                        ? SniperTypeMarker : (byte)Utility.Random.Next(11);
+                        ? SniperTypeMarker : (byte)Utility.Random.Next(Utility.CommonCrowdTypeCount);
                 }
 
                 CrowdTypes = new byte[hostNpcCount];
@@ -316,7 +316,7 @@ namespace PlainSight
             {
                 writer.Write(sniper.Position.X);
                 writer.Write(sniper.Position.Y);
-                writer.Write(hit == null ? (ushort)65535 : (ushort)hit.NetworkId);
+                writer.Write(hit == null ? NetGameSession.NoCharacter : (ushort)hit.NetworkId);
                 NetworkManager.SendToAll(NetMessageType.SniperShot, stream.ToArray(), reliable: true);
             }
 

@@ -45,7 +45,7 @@ namespace PlainSight
         {
             ResetWorld();
             Globals.RoundsPlayed++;
-            RollOrReadTypes(Globals.OptionThiefNPCCount, 14);
+            RollOrReadTypes(Globals.OptionThiefNPCCount, Utility.RoyalCrowdTypeCount);
             int coins = NetworkManager.IsHost ? Globals.OptionCoinCount : (CurrentRoundData == null ? 0 : CurrentRoundData.NpcCount - CrowdTypes.Length);
             CoinList.Clear();
             for (int i = 0; i < coins; i++)
@@ -280,7 +280,7 @@ namespace PlainSight
         {
             ResetWorld();
             Globals.RoundsPlayed++;
-            RollOrReadTypes(Globals.OptionAssassinNPCCount, 11);
+            RollOrReadTypes(Globals.OptionAssassinNPCCount, Utility.CommonCrowdTypeCount);
 
             AddCrowdNpcs();
             AddPlayers();

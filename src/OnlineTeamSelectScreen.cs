@@ -84,7 +84,7 @@ namespace PlainSight
 
             FlyIn = new LoadingScreenFlyIn();
             FlyInTimer = new Timer();
-            FlyInTimer.MillisecondsUntilExpire = 1000;
+            FlyInTimer.MillisecondsUntilExpire = LoadingScreenFlyIn.DurationMilliseconds;
             FlyInTimer.OnTimerExpired += FlyInTimer_OnTimerExpired;
 
             NetworkManager.SetReady(false);
@@ -382,7 +382,7 @@ namespace PlainSight
                 PromptBar.DrawLabel(spriteBatch, font, BackText, new Vector2(PromptBar.Left + 75, 560), color);
             }
 
-            int drawCount = Math.Min(NetworkManager.Players.Count, 8);
+            int drawCount = Math.Min(NetworkManager.Players.Count, NetworkManager.MaxPlayers);
             for (int i = 0; i < drawCount; i++)
             {
                 NetworkPlayer player = NetworkManager.Players[i];

@@ -513,7 +513,7 @@ namespace PlainSight
 
             float scale = 1.25f;
 
-            ScreenManager.SpriteBatch.DrawString(ScreenManager.MenuFont, "Options", position + (offset * transitionOffset), color, 0, origin, scale, 0, 0);
+            ScreenManager.SpriteBatch.DrawString(ScreenManager.MenuFont, "Options", position + (offset * transitionOffset), color, 0, origin, scale, SpriteEffects.None, 0);
 
             ScreenManager.SpriteBatch.End();
 

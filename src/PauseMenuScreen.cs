@@ -180,13 +180,13 @@ namespace PlainSight
             EndingPositions[0] = (StartingPositions[0] + new Vector2(-1f * (StartingPositions[0].X + SourceRectangles[0].Width), 0f));
             EndingPositions[1] = (StartingPositions[1] + new Vector2(0f, -1f * (StartingPositions[1].Y + SourceRectangles[1].Height)));
             EndingPositions[2] = (StartingPositions[2] + new Vector2(0f, -1f * (StartingPositions[2].Y + SourceRectangles[2].Height)));
-            EndingPositions[3] = (StartingPositions[3] + new Vector2(1280 - StartingPositions[3].X, 0f));
-            EndingPositions[4] = (StartingPositions[4] + new Vector2(1280 - StartingPositions[4].X, 0f));
-            EndingPositions[5] = (StartingPositions[5] + new Vector2(1280 - StartingPositions[5].X, 0f));
-            EndingPositions[6] = (StartingPositions[6] + new Vector2(1280 - StartingPositions[6].X, 0f));
-            EndingPositions[7] = (StartingPositions[7] + new Vector2(0f, 720 - StartingPositions[7].Y));
-            EndingPositions[8] = (StartingPositions[8] + new Vector2(0f, 720 - StartingPositions[8].Y));
-            EndingPositions[9] = (StartingPositions[9] + new Vector2(1280 - StartingPositions[9].X, 0f));
+            EndingPositions[3] = (StartingPositions[3] + new Vector2(ScreenManager.PictureWidth - StartingPositions[3].X, 0f));
+            EndingPositions[4] = (StartingPositions[4] + new Vector2(ScreenManager.PictureWidth - StartingPositions[4].X, 0f));
+            EndingPositions[5] = (StartingPositions[5] + new Vector2(ScreenManager.PictureWidth - StartingPositions[5].X, 0f));
+            EndingPositions[6] = (StartingPositions[6] + new Vector2(ScreenManager.PictureWidth - StartingPositions[6].X, 0f));
+            EndingPositions[7] = (StartingPositions[7] + new Vector2(0f, ScreenManager.PictureHeight - StartingPositions[7].Y));
+            EndingPositions[8] = (StartingPositions[8] + new Vector2(0f, ScreenManager.PictureHeight - StartingPositions[8].Y));
+            EndingPositions[9] = (StartingPositions[9] + new Vector2(ScreenManager.PictureWidth - StartingPositions[9].X, 0f));
 
         }
 

@@ -154,7 +154,7 @@ namespace PlainSight
 			// (0,1) gives Atan2(1, -2) ≈ 2.68; equal points give 0.
 			double angle = Math.Atan2(y2 - y1, x2 - x1);
 			if (angle < 0)
-				angle = 6.2831855f + angle;
+				angle = MathHelper.TwoPi + angle;
 			return (float)angle;
 		}
 
@@ -182,7 +182,7 @@ namespace PlainSight
 			// which the shift turns into 3π/2, so results lie in [0, 2π).
 			if (a < 0)
 			{
-				a += 6.2831853f; // this is 2 * pi
+				a += MathHelper.TwoPi;
 			}
 			return a;
 		}

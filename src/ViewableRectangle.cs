@@ -38,7 +38,7 @@ namespace PlainSight
 
 		private static void LoadViewableRectangleData(Stream stream)
 		{
-			ZoomedRectangle = new Rectangle(0, 0, 1280, 720);
+			ZoomedRectangle = new Rectangle(0, 0, ScreenManager.PictureWidth, ScreenManager.PictureHeight);
 			XmlSerializer serializer = new XmlSerializer(typeof(Rectangle));
 
 			try

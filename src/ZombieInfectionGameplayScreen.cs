@@ -48,7 +48,7 @@ namespace PlainSight
             // Override spritebatch support
             Globals.KryptonLightEngine.SpriteBatchCompatablityEnabled = true;
 
-            camera = new Camera2D(ScreenManager.GraphicsDevice, 1280, 720);
+            camera = new Camera2D(ScreenManager.GraphicsDevice, ScreenManager.PictureWidth, ScreenManager.PictureHeight);
             camera.MinZoom = 1.0f;
             camera.MaxZoom = 1.0f;
             camera.MinPosition = new Vector2(0,0);
@@ -306,7 +306,7 @@ namespace PlainSight
 
             for(int i = 0; i < Globals.OptionThiefNPCCount; i++)
             {
-                Character c = Utility.CreateCrowdCharacter(Utility.Random.Next(14));
+                Character c = Utility.CreateCrowdCharacter(Utility.Random.Next(Utility.RoyalCrowdTypeCount));
                 c.Brain = new AI();
                 c.Position = Utility.GetRandomLocation(-600, -320, 600, 320);
                 EnemiesAndPlayers.Add(c);
@@ -326,7 +326,7 @@ namespace PlainSight
                 }
                 else
                 {
-                    p.PlayerCharacter = Utility.CreateCrowdCharacter(Utility.Random.Next(11));
+                    p.PlayerCharacter = Utility.CreateCrowdCharacter(Utility.Random.Next(Utility.CommonCrowdTypeCount));
                     p.PlayerCharacter.IsNPC = false;
                 }
                 p.PlayerCharacter.Position = Utility.GetRandomLocation(-600, -320, 600, 320);

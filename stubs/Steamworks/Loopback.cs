@@ -143,7 +143,7 @@ namespace Steamworks
 					}
 				});
 				SteamCore.Complete(call, new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = LobbyId });
-				SteamCore.Post(new LobbyEnter_t { m_ulSteamIDLobby = LobbyId, m_EChatRoomEnterResponse = 1 });
+				SteamCore.Post(new LobbyEnter_t { m_ulSteamIDLobby = LobbyId, m_EChatRoomEnterResponse = (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess });
 			}
 			catch (SocketException)
 			{
@@ -283,8 +283,8 @@ namespace Steamworks
 				}
 				ulong lobby = r.ReadUInt64(), id = r.ReadUInt64();
 				string name = r.ReadString();
-				uint response = lobby != LobbyId ? DoesntExist : !Joinable ? NotAllowed : Members.Count >= MaxMembers ? Full : Find(id) != null ? Error : 1;
-				if (response != 1)
+				uint response = lobby != LobbyId ? DoesntExist : !Joinable ? NotAllowed : Members.Count >= MaxMembers ? Full : Find(id) != null ? Error : (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
+				if (response != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess)
 				{
 					link.Send(Frame(Reject, w => w.Write(response)));
 					link.Close();
@@ -294,7 +294,7 @@ namespace Steamworks
 				Broadcast(Frame(Entered, w => { w.Write(id); w.Write(name); }), null);
 				Members.Add(new LobbyMember { Id = id, Link = link });
 				link.Send(Frame(Welcome, WriteSnapshot));
-				ChatUpdate(id, 1);
+				ChatUpdate(id, (uint)EChatMemberStateChange.k_EChatMemberStateChangeEntered);
 				return;
 			}
 			if (type == Left)
@@ -361,14 +361,14 @@ namespace Steamworks
 						member.Data[r.ReadString()] = r.ReadString();
 					Members.Add(member);
 				}
-				EnterResult(JoinCall, LobbyId, 1);
+				EnterResult(JoinCall, LobbyId, (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess);
 			}
 			else if (type == Entered)
 			{
 				ulong id = r.ReadUInt64();
 				SteamCore.Names[id] = r.ReadString();
 				Members.Add(new LobbyMember { Id = id });
-				ChatUpdate(id, 1);
+				ChatUpdate(id, (uint)EChatMemberStateChange.k_EChatMemberStateChangeEntered);
 			}
 			else if (type == Left)
 			{
