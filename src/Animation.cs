@@ -51,7 +51,6 @@ namespace PlainSight
                 Frames[i] = allFrames[i + startingFrame];
                 BoundingBoxes[i] = allBBs[i + startingFrame];
             }
-            FrameCount = framecount;
 
             Origin.X = Frames[0].Width / 2f;
             Origin.Y = Frames[0].Height / 2f;

@@ -74,14 +74,6 @@ namespace PlainSight
             if (loadingIsSlow)
             {
                 SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-                SpriteFont font = ScreenManager.GameFont;
-
-                Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
-                Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
-                Vector2 textSize = font.MeasureString("Loading...");
-                Vector2 textPosition = (viewportSize - textSize) / 2;
-
-                Color color = Color.White * TransitionAlpha;
 
                 spriteBatch.Begin();
                 spriteBatch.Draw(LoadingTex, new Vector2(0, 0), Color.White);

@@ -111,9 +111,7 @@ namespace PlainSight
 			// Create ninja NPCs
 			for (int i = 0; i < Globals.OptionNinjaPartyNPCCount; i++)
 			{
-				Character c = null;
-
-				c = new Ninja();
+				Character c = new Ninja();
 				c.Position = Utility.GetRandomLocation(-600, -320, 600, 320);
 
 				if (Utility.RandomInt(0, 100) < PercentSmartBrain)
